@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+
+using EMC.Api.Base.Models.Prof;
+using LansaLin.Base.Models.Api.Request.Shared;
+
+namespace LansaLin.Core.Common.Comparers
+{
+    /// <summary>
+    /// Sorts protocols newest first; protocols without a date go before dated ones.
+    /// </summary>
+    public class ProtocolExtendedDateComparer : IComparer<ProtocolExtended>
+    {
+        public int Compare(ProtocolExtended x, ProtocolExtended y)
+        {
+            // Two undated protocols are equal.
+            if (!x.Date.HasValue)
+                if (!y.Date.HasValue)
+                    return 0;
+            if (!x.Date.HasValue)
+                return -1;
+            if (!y.Date.HasValue)
+                return 1;
+
+            // Result is negated so later dates sort first.
+            var res = DateTime.Compare(x.Date.Value, y.Date.Value);
+            if (res != 0)
+                return -res;
+            else
+                return res;
+        }
+    }
+
+}
