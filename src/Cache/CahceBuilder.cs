@@ -470,7 +470,7 @@ namespace LansaLin.Core.Cache
                 protocolIdsList,
                 out var eventSynResult,
                 out var eventDict,
-                new HashSet<ushort>() { 1, 820, 822, 920, 1312 }, ignoreLevelas: new HashSet<ushort>() { 1 }))
+                new HashSet<ushort>() { 1, 820, 822, 920, 1312 }, invisibleLevelB: new HashSet<ushort>() { 1 }))
             {
                 message = "Error: Не удалось пролучить события!";
                 // On failure an empty binding map is returned. Every other out value stays null.
@@ -598,8 +598,7 @@ namespace LansaLin.Core.Cache
                 new List<ushort>() { 820 },
                 parametricLibidsStr.ToList(),
                 out var parentEventDivideResult,
-                out var eventDivideDict,
-                konceptLib: 0))
+                out var eventDivideDict))
             {
                 message = "Error: Не удалось получить деление концептов для параметрических событий!";
                 return false;
@@ -641,7 +640,7 @@ namespace LansaLin.Core.Cache
                 noParametricLibIdsStr.ToList(),
                 out var eventResultChields,
                 out var eventChieldDict,
-                maxLevel: 4))
+                deep: 4))
             {
                 message = "Error: Не удалось получить потомков для не параметрических событий!";
                 return false;
@@ -991,7 +990,7 @@ namespace LansaLin.Core.Cache
                 noParametricLibIdsStr.ToList(),
                 out var eventSynResult,
                 out var eventDict,
-                ignoreLevelas: new HashSet<ushort>() { 1 }))
+                invisibleLevelB: new HashSet<ushort>() { 1 }))
             {
                 message = "Error: Не удалось получить уточнения по характеру и исследованиям!";
                 return false;
@@ -1083,7 +1082,7 @@ namespace LansaLin.Core.Cache
                 allChields.ToList(),
                 out var result,
                 out var chieldNames,
-                maxLevel: 1))
+                deep: 1))
             {
                 message = "Error: Не удалось получить потомков уточнений по характеру и исследованиям!";
                 return false;
@@ -1181,7 +1180,7 @@ namespace LansaLin.Core.Cache
                 noParametricLibIdsStr.ToList(),
                 out var eventLocalSynResult,
                 out var eventLocalDict,
-                ignoreLevelas: new HashSet<ushort>() { 1 }))
+                invisibleLevelB: new HashSet<ushort>() { 1 }))
             {
                 message = "Error: Не удалось получить уточнения по локализациям!";
                 return false;
@@ -1267,7 +1266,7 @@ namespace LansaLin.Core.Cache
                 allChields.ToList(),
                 out result,
                 out chieldNames,
-                maxLevel: 1))
+                deep: 1))
             {
                 message = "Error: Не удалось получить потомков уточнений по локализациям!";
                 return false;

@@ -98,7 +98,7 @@ namespace LansaLin.Core.Common
     /// Returns false with a null name on any failure, including exceptions. Those are logged to the
     /// console and never rethrown.
     /// </summary>
-    public bool TryExtractPatientName(DataContainer dataContainer, out string patientName, out Cache cache)
+    public bool TryExtractPatientName(DataContainer dataContainer, out string patientName, out EFDTSL.Model.Shared.Processing.Cache cache)
     {
       patientName = default;
       cache = default;

@@ -948,8 +948,7 @@ namespace LansaLin.Core.Methods
         public bool TryGetSemanticChields(List<ushort> libs, List<string> libIds, out List<List<Plex>> result, out Dictionary<ulong, string> names, 
             HashSet<ushort> selectLevelB = default, HashSet<ulong> IgnoreLongIDB = default, HashSet<ushort> invisibleLevelB = default, short deep = 6, int limit = 10_000)
         {
-            // Same expansion as TryGetSemanticParents but with Route 0. The deep parameter is
-            // ignored, because Deep is always sent as 6.
+            // Same expansion as TryGetSemanticParents but with Route 0.
             names = new Dictionary<ulong, string>();
             result = new List<List<Plex>>(libIds.Select(x => (List<Plex>)null));
 
@@ -984,7 +983,7 @@ namespace LansaLin.Core.Methods
                         LibId = searchingLibIds
                     };
                     requestGetSemantic.Route = 0;
-                    requestGetSemantic.Deep = 6;
+                    requestGetSemantic.Deep = deep;
 
                     requestGetSemantic.InvisibleLevelB = invisibleLevelB;
                     requestGetSemantic.IgnoreLongIDB = IgnoreLongIDB;

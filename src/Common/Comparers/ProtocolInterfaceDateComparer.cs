@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using EMC.Api.Base.Models.Prof;
 using LansaLin.Base.Models.Front.Shared;
 
 namespace LansaLin.Core.Common.Comparers

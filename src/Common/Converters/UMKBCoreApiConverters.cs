@@ -1,4 +1,3 @@
-using LansaLin.Core.Interfaces.Integration.IGeoBuilderService;
 
 using Microsoft.Extensions.Logging;
 
@@ -10,13 +9,10 @@ using UMKBCoreAPI.Interfaces;
 using UMKBCoreAPI.Models;
 
 using LansaLin.Core.Interfaces.Common;
-using LansaLin.Core.Common.Models.Gecesis;
 
 using Interfaces = UMKBCoreAPI.Interfaces;
 using UMKBModels = UMKBCoreAPI.Models;
-using UMKBDataServiceModels = UMKBCoreAPI.Integration.IDataService.Models;
 
-using EMC.Api.Base.Collections;
 
 
 

@@ -3,7 +3,6 @@ using LansaLin.Base.Extensions;
 using LansaLin.Base.Interfaces;
 using LansaLin.Base.Models.Cache;
 using LansaLin.Base.Models.Front.CreationPattern;
-using LansaLin.Base.Models.Front.Protocols;
 using LansaLin.Core.Cache.Models;
 using LansaLin.Core.Common.Models;
 using Microsoft.Extensions.Logging;
@@ -149,7 +148,7 @@ namespace LansaLin.Core.Methods.Front
                 if (!creationElements.ContainsKey(key) &&
                     _cacheManager.Container.CacheElements.TryGetValue(key, out CacheElement tempElement))
                 {
-                    creationElements.Add(key, tempElement.ToCreationElement());
+                    creationElements.Add(key, tempElement.ToCreationElement(CreationElementType.Unknown));
                     foreach (string chield in tempElement.ChieldCacheElements)
                     {
                         // Children already queued in this pass or already added are not queued

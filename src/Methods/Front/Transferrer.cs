@@ -45,7 +45,7 @@ namespace LansaLin.Core.Methods.Front
             authors = null;
             alert = null;
 
-            if (!_requestManager.TryGetSemantic(libs: [902], ruleClassIds: [9112], ids: [Converters.GetLongID(902, authorUserId).ToString()], out List<List<Plex>> plexess, out Dictionary<ulong, string> _))
+            if (!_requestManager.TryGetSemantic(libs: [902], levels: [9112], libIds: [Converters.GetLongID(902, authorUserId).ToString()], out List<List<Plex>> plexess, out Dictionary<ulong, string> _))
             {
                 alert = Alert.GetInternalError("Не удалось идентифицировать врача!", "Internal Server Error");
                 return false;
@@ -80,7 +80,7 @@ namespace LansaLin.Core.Methods.Front
 
             if (clinics.Count > 0)
             {
-                if (!_requestManager.TryGetSemantic(libs: [121], ruleClassIds: [9113], ids: clinics, out plexess, out Dictionary<ulong, string> _))
+                if (!_requestManager.TryGetSemantic(libs: [121], levels: [9113], libIds: clinics, out plexess, out Dictionary<ulong, string> _))
                 {
                     alert = Alert.GetInternalError("Не удалось получить клиники!", "Internal Server Error");
                     return false;
@@ -111,7 +111,7 @@ namespace LansaLin.Core.Methods.Front
             patients = null;
             alert = null;
 
-            if (!_requestManager.TryGetSemantic(libs: [902], ruleClassIds: [9112], ids: [Converters.GetLongID(902, patientUserId).ToString()], out List<List<Plex>> plexess, out Dictionary<ulong, string> _))
+            if (!_requestManager.TryGetSemantic(libs: [902], levels: [9112], libIds: [Converters.GetLongID(902, patientUserId).ToString()], out List<List<Plex>> plexess, out Dictionary<ulong, string> _))
             {
                 alert = Alert.GetInternalError("Не удалось идентифицировать пациента!", "Internal Server Error");
                 return false;
@@ -142,7 +142,7 @@ namespace LansaLin.Core.Methods.Front
             authors = null;
             alert = Alert.GetOk();
 
-            if (!_requestManager.TryGetSemantic(libs: [902], ruleClassIds: [9112], ids: [Converters.GetLongID(902, userId).ToString()], out List<List<Plex>> plexess, out Dictionary<ulong, string> _))
+            if (!_requestManager.TryGetSemantic(libs: [902], levels: [9112], libIds: [Converters.GetLongID(902, userId).ToString()], out List<List<Plex>> plexess, out Dictionary<ulong, string> _))
             {
                 alert = Alert.GetInternalError("Не удалось идентифицировать пользователя!", "Internal Server Error");
                 return false;
@@ -184,7 +184,7 @@ namespace LansaLin.Core.Methods.Front
 
             if (clinics.Count > 0)
             {
-                if (!_requestManager.TryGetSemantic(libs: [121], ruleClassIds: [9113], ids: clinics, out plexess, out Dictionary<ulong, string> _))
+                if (!_requestManager.TryGetSemantic(libs: [121], levels: [9113], libIds: clinics, out plexess, out Dictionary<ulong, string> _))
                 {
                     alert = Alert.GetInternalError("Не удалось получить клиники!");
                     return false;
@@ -230,7 +230,7 @@ namespace LansaLin.Core.Methods.Front
                 return true;
             }
 
-            if (!_requestManager.TryGetSemantic(libs: [120], ruleClassIds: [9113], ids: authors, out List<List<Plex>> plexess, out Dictionary<ulong, string> strings))
+            if (!_requestManager.TryGetSemantic(libs: [120], levels: [9113], libIds: authors, out List<List<Plex>> plexess, out Dictionary<ulong, string> strings))
             {
                 alert = Alert.GetInternalError("Не удалось получить пациентов!", "Internal Server Error");
                 return false;
@@ -284,7 +284,7 @@ namespace LansaLin.Core.Methods.Front
                 foreach (string key in keyValue.Value.Keys)
                 {
                     ProtocolExtended protocol = keyValue.Value[key];
-                    if(protocol.Status == -100)
+                    if(protocol.Status == (Base.Enums.RecordStatus)(-100))
                     {
                         keyValue.Value.Remove(key);
                     }
@@ -343,7 +343,7 @@ namespace LansaLin.Core.Methods.Front
             patientProtocols = null;
             alert = null;
 
-            if (!_requestManager.TryGetSemantic(libs: [902], ruleClassIds: [9112], ids: [Converters.GetLongID(902, userId).ToString()], out List<List<Plex>> plexess, out Dictionary<ulong, string> _))
+            if (!_requestManager.TryGetSemantic(libs: [902], levels: [9112], libIds: [Converters.GetLongID(902, userId).ToString()], out List<List<Plex>> plexess, out Dictionary<ulong, string> _))
             {
                 alert = Alert.GetInternalError("Не удалось идентифицировать пациента!", "Internal Server Error");
                 return false;
@@ -417,7 +417,7 @@ namespace LansaLin.Core.Methods.Front
                 return true;
             }
 
-            if (!_requestManager.TryGetSemantic(libs: [120], ruleClassIds: [9113], ids: authors, out List<List<Plex>> plexess, out Dictionary<ulong, string> _))
+            if (!_requestManager.TryGetSemantic(libs: [120], levels: [9113], libIds: authors, out List<List<Plex>> plexess, out Dictionary<ulong, string> _))
             {
                 alert = Alert.GetInternalError("Не удалось получить пациентов!", "Internal Server Error");
                 return false;

@@ -1,18 +1,14 @@
 using LansaLin.Base.Enums;
-using LansaLin.Base.Models.Api.Request.Shared.AssessmentRoot;
 using LansaLin.Base.Models.Api.Request.Shared.Satellite;
-using LansaLin.Base.Models.Api.Response.Shared.ParsingSources.Export;
 using LansaLin.Core.Cache;
 using LansaLin.Core.Common.Models;
 using LansaLin.Core.Common.Models.CustomParentKeys;
 using LansaLin.Core.Extensions.IdentificationLogics;
 using LansaLin.Core.Extensions.Methods;
-using LansaLin.Core.Extensions.Models;
 using LansaLin.Core.Interfaces;
 using LansaLin.Core.Interfaces.Common;
 using LansaLin.Core.Methods.IdentificationLogics;
 using LansaLin.Core.Models.ExtractedData;
-using LansaLin.Core.Models.Identification;
 using LansaLin.Core.Models.IdentificationLogic;
 using Microsoft.Extensions.Logging;
 using System;
@@ -481,10 +477,10 @@ namespace LansaLin.Core.Methods.IdentificationLogics
             mapClarificationMaxs = new Dictionary<IParentKeyIV, int>();
             foreach (var index in indexs)
             {
-                // Only keys whose Current equals the protocol index are taken. The maximum stored
-                // below is computed from those same Current values.
-                var keysLibIds = eventDataMaps.EventLibIdMap.Keys.Where(x => x.Current == index);
-                var keysNames = eventDataMaps.EventNameMap.Keys.Where(x => x.Current == index);
+                // Only keys whose parent is the protocol index are taken. The maximum stored
+                // below is computed from their Current values, the event indexes.
+                var keysLibIds = eventDataMaps.EventLibIdMap.Keys.Where(x => x.EqualParent(index));
+                var keysNames = eventDataMaps.EventNameMap.Keys.Where(x => x.EqualParent(index));
                 if (keysLibIds.Any() || keysNames.Any())
                 {
                     var ints1 = keysLibIds.Select(x => x.Current);
