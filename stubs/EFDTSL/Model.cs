@@ -42,7 +42,7 @@ namespace EFDTSL.Model.Shared
         }
 
         /// <summary>
-        /// Имя заголовка (слова строки заголовка без ':')
+        /// Имя заголовка (слова строки заголовка, без ":")
         /// </summary>
         public string GetHeaderNameStringValue(int headerIndex)
             => GetStringValueByWords(Headers[headerIndex].WordIndexes);
@@ -106,37 +106,41 @@ namespace EFDTSL.Model.Shared.DocumentData
 namespace EFDTSL.Model.Shared.Processing
 {
     /// <summary>
-    /// Текст документа: слова, соединённые одиночными пробелами
+    /// Текст документа: слова, соединённые одиночными пробелами; the ':' that ends a header or item name
+    /// (dropped from its word by the extractor) is put back after that name
     /// </summary>
     public class Cache
     {
-        public DataContainer DataContainer { get; }
-
-        /// <summary>
-        /// The words joined by single spaces
-        /// </summary>
         public string Text { get; }
 
         /// <summary>
         /// Start of each word in Text (same order as DataContainer.Words)
         /// </summary>
-        public List<int> WordStarts { get; }
+        public List<int> WordStarts { get; } = new List<int>();
 
         public Cache(DataContainer dataContainer)
         {
-            DataContainer = dataContainer;
-            WordStarts = new List<int>();
+            HashSet<int> nameEnds = new HashSet<int>();
+            foreach (Header header in dataContainer.Headers)
+            {
+                if (header.WordIndexes.Count > 0)
+                    nameEnds.Add(header.WordIndexes[^1]);
+                foreach (HeaderItem headerItem in header.HeaderItems)
+                {
+                    if (headerItem.WordIndexes.Count > 0)
+                        nameEnds.Add(headerItem.WordIndexes[^1]);
+                }
+            }
 
             StringBuilder builder = new StringBuilder();
-            if (dataContainer?.Words is not null)
+            for (int wordIndex = 0; wordIndex < dataContainer.Words.Count; wordIndex++)
             {
-                for (int wordIndex = 0; wordIndex < dataContainer.Words.Count; wordIndex++)
-                {
-                    if (wordIndex > 0)
-                        builder.Append(' ');
-                    WordStarts.Add(builder.Length);
-                    builder.Append(dataContainer.StringValues[dataContainer.Words[wordIndex].Index]);
-                }
+                if (wordIndex > 0)
+                    builder.Append(' ');
+                WordStarts.Add(builder.Length);
+                builder.Append(dataContainer.StringValues[dataContainer.Words[wordIndex].Index]);
+                if (nameEnds.Contains(wordIndex))
+                    builder.Append(':');
             }
             Text = builder.ToString();
         }

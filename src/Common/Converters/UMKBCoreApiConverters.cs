@@ -71,6 +71,7 @@ namespace LansaLin.Core.Common.Converters
 
                     hashUints.Add(auth);
                     mapUint.Add(auth, strLibId);
+                    continue;
                 }
 
                 var key = new UmkbId(lib, auth);
