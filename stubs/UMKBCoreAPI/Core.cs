@@ -1,5 +1,5 @@
 // Stand-in for the UMKBCoreAPI client library of the UMKB knowledge base (not on NuGet):
-// the shared core types (alerts, responses, ids, id conversions, URI helper), written from their callers in src/.
+// the shared core types (alerts, responses, ids and their JSON converter, id conversions, URI helper), written from their callers in src/.
 using System;
 
 namespace UMKBCoreAPI.Models.Api.Responses
@@ -32,15 +32,46 @@ namespace UMKBCoreAPI.Models.Api.Responses
 
 namespace UMKBCoreAPI.Interfaces
 {
+    using System.Text.Json;
+    using System.Text.Json.Serialization;
     using UMKBCoreAPI.Models.Api.Responses;
 
     /// <summary>
     /// Концепт базы знаний: библиотека и id
     /// </summary>
+    [JsonConverter(typeof(LibIdJsonConverter))]
     public interface ILibId
     {
         ushort Lib { get; }
         uint Id { get; }
+    }
+
+    /// <summary>
+    /// ILibId в JSON: {"lib", "id"} (имена без учёта регистра), читается как UmkbId
+    /// </summary>
+    public class LibIdJsonConverter : JsonConverter<ILibId>
+    {
+        public override ILibId Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
+        {
+            ushort lib = 0;
+            uint id = 0;
+            foreach (var property in JsonElement.ParseValue(ref reader).EnumerateObject())
+            {
+                if (string.Equals(property.Name, "lib", StringComparison.OrdinalIgnoreCase))
+                    lib = property.Value.GetUInt16();
+                else if (string.Equals(property.Name, "id", StringComparison.OrdinalIgnoreCase))
+                    id = property.Value.GetUInt32();
+            }
+            return new Models.UmkbId(lib, id);
+        }
+
+        public override void Write(Utf8JsonWriter writer, ILibId value, JsonSerializerOptions options)
+        {
+            writer.WriteStartObject();
+            writer.WriteNumber("lib", value.Lib);
+            writer.WriteNumber("id", value.Id);
+            writer.WriteEndObject();
+        }
     }
 
     public interface IResponseBase

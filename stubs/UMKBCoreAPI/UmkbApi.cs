@@ -342,23 +342,38 @@ namespace UMKBCoreAPI.Server
 
                 var patterns = _kb.Concepts
                     .Where(x => !string.IsNullOrEmpty(x.Pattern))
-                    .SelectMany(c => c.AllNames.Select(n => (Concept: c, Regex: new Regex(@"(?<!\w)" + Regex.Escape(n) + @"(?!\w)", RegexOptions.IgnoreCase))))
+                    .SelectMany(c => c.AllNames.Select(n => (Concept: c, Regex: NameRegex(n))))
                     .ToList();
 
                 foreach (var text in request.Texts)
                 {
                     var scenarios = new Dictionary<ushort, ParsingScenario>();
-                    int start = 0;
-                    foreach (var (index, length) in SentenceEnd.Matches(text).Select(m => (m.Index, m.Length)).Append((text.Length, 0)))
-                    {
-                        scenarios.Add((ushort)scenarios.Count, new ParsingScenario { MeaningObject = FindObjects(text, start, index, patterns) });
-                        start = index + length;
-                    }
+                    foreach (var (start, end) in Sentences(text))
+                        scenarios.Add((ushort)scenarios.Count, new ParsingScenario { MeaningObject = FindObjects(text, start, end, patterns) });
                     result.Add(scenarios);
                 }
             }
             return new ResponseMeaningObjects { Alert = Alert.GetOk(), Result = result };
         }
+
+        /// <summary>
+        /// Предложения текста (начало, конец): конец — точка, ! или ? перед заглавной буквой
+        /// </summary>
+        internal static IEnumerable<(int Start, int End)> Sentences(string text)
+        {
+            int start = 0;
+            foreach (Match m in SentenceEnd.Matches(text))
+            {
+                yield return (start, m.Index);
+                start = m.Index + m.Length;
+            }
+            yield return (start, text.Length);
+        }
+
+        /// <summary>
+        /// Имя концепта целым словом, без учёта регистра
+        /// </summary>
+        internal static Regex NameRegex(string name) => new Regex(@"(?<!\w)" + Regex.Escape(name) + @"(?!\w)", RegexOptions.IgnoreCase);
 
         private static List<MeaningObject> FindObjects(string text, int start, int end, List<(Concept Concept, Regex Regex)> patterns)
         {

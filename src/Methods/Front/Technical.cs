@@ -455,6 +455,7 @@ namespace LansaLin.Core.Methods.Front
             (List<List<SearchConcept>> concepts, bool isSuccess, Alert alert)[] finded = Task.WhenAll(listTasks).Result;
 
             creationElements = new Dictionary<string, CreationElement>();
+            HashSet<string> findedKeys = new HashSet<string>();
             counter = 0;
 
             for (int i = 0; i < finded.Length; i++)
@@ -477,12 +478,13 @@ namespace LansaLin.Core.Methods.Front
                     continue;
 
                 // Exactly one search text is sent, so only the first result list is read. A
-                // concept counts only if its long id is one of the requested children; everything
-                // else the search returns is dropped.
+                // concept counts only if its long id is one of the requested children, and only
+                // once: a child found by several searches keeps the first search's result;
+                // everything else the search returns is dropped.
                 foreach (SearchConcept headWord in concepts.First())
                 {
                     string key = Converters.GetLongID(headWord.Lib, headWord.Id).ToString();
-                    if (chieldElements.Contains(key))
+                    if (chieldElements.Contains(key) && findedKeys.Add(key))
                     {
                         if (!_cacheManager.Container.CacheElements.TryGetValue(key, out CacheElement finedElement))
                         {
