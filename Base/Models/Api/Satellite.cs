@@ -126,24 +126,32 @@ namespace LansaLin.Base.Models.Api.Request.Shared.Satellite.Table
     }
 
     /// <summary>
-    /// Диапазон значений (от value1 до value2) с единицей измерения
+    /// Два значения с единицей измерения: общая часть диапазона и отношений
     /// </summary>
-    public class ValueRangeUnitAdapter
+    public abstract class ValueTwoUnitAdapter
     {
         public double Value1 { get; }
         public double Value2 { get; }
         public long UnitId { get; }
         public string UnitName { get; set; }
 
-        public ValueRangeUnitAdapter(double value1, double value2, long unitId)
+        protected ValueTwoUnitAdapter(double value1, double value2, long unitId)
         {
             Value1 = value1;
             Value2 = value2;
             UnitId = unitId;
         }
 
-        public static explicit operator ValueTwoUnit(ValueRangeUnitAdapter adapter)
+        public static explicit operator ValueTwoUnit(ValueTwoUnitAdapter adapter)
             => adapter == null ? null : new ValueTwoUnit { Value1 = adapter.Value1, Value2 = adapter.Value2, UnitId = adapter.UnitId, UnitName = adapter.UnitName };
+    }
+
+    /// <summary>
+    /// Диапазон значений (от value1 до value2) с единицей измерения
+    /// </summary>
+    public class ValueRangeUnitAdapter : ValueTwoUnitAdapter
+    {
+        public ValueRangeUnitAdapter(double value1, double value2, long unitId) : base(value1, value2, unitId) { }
 
         public static explicit operator ValueRangeUnitAdapter(ValueTwoUnit value)
             => value == null ? null : new ValueRangeUnitAdapter(value.Value1, value.Value2, value.UnitId) { UnitName = value.UnitName };
@@ -152,22 +160,9 @@ namespace LansaLin.Base.Models.Api.Request.Shared.Satellite.Table
     /// <summary>
     /// Отношение значений (value1 / value2) с единицей измерения
     /// </summary>
-    public class ValueRatioUnitAdapter
+    public class ValueRatioUnitAdapter : ValueTwoUnitAdapter
     {
-        public double Value1 { get; }
-        public double Value2 { get; }
-        public long UnitId { get; }
-        public string UnitName { get; set; }
-
-        public ValueRatioUnitAdapter(double value1, double value2, long unitId)
-        {
-            Value1 = value1;
-            Value2 = value2;
-            UnitId = unitId;
-        }
-
-        public static explicit operator ValueTwoUnit(ValueRatioUnitAdapter adapter)
-            => adapter == null ? null : new ValueTwoUnit { Value1 = adapter.Value1, Value2 = adapter.Value2, UnitId = adapter.UnitId, UnitName = adapter.UnitName };
+        public ValueRatioUnitAdapter(double value1, double value2, long unitId) : base(value1, value2, unitId) { }
 
         public static explicit operator ValueRatioUnitAdapter(ValueTwoUnit value)
             => value == null ? null : new ValueRatioUnitAdapter(value.Value1, value.Value2, value.UnitId) { UnitName = value.UnitName };
@@ -176,22 +171,9 @@ namespace LansaLin.Base.Models.Api.Request.Shared.Satellite.Table
     /// <summary>
     /// Отношение значений второго вида (value1 : value2) с единицей измерения
     /// </summary>
-    public class ValueRatio2UnitAdapter
+    public class ValueRatio2UnitAdapter : ValueTwoUnitAdapter
     {
-        public double Value1 { get; }
-        public double Value2 { get; }
-        public long UnitId { get; }
-        public string UnitName { get; set; }
-
-        public ValueRatio2UnitAdapter(double value1, double value2, long unitId)
-        {
-            Value1 = value1;
-            Value2 = value2;
-            UnitId = unitId;
-        }
-
-        public static explicit operator ValueTwoUnit(ValueRatio2UnitAdapter adapter)
-            => adapter == null ? null : new ValueTwoUnit { Value1 = adapter.Value1, Value2 = adapter.Value2, UnitId = adapter.UnitId, UnitName = adapter.UnitName };
+        public ValueRatio2UnitAdapter(double value1, double value2, long unitId) : base(value1, value2, unitId) { }
 
         public static explicit operator ValueRatio2UnitAdapter(ValueTwoUnit value)
             => value == null ? null : new ValueRatio2UnitAdapter(value.Value1, value.Value2, value.UnitId) { UnitName = value.UnitName };
