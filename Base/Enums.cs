@@ -1,8 +1,7 @@
 namespace LansaLin.Base.Enums
 {
     /// <summary>
-    /// Статус записи (протокола). Values -100 and -100500 are also in use as plain casts
-    /// (see LansaLin.Core EMCUtility), so the underlying type is int and no member takes them.
+    /// Статус записи (протокола). Значение -100500 используется как приведение без имени (EMCUtility).
     /// </summary>
     public enum RecordStatus
     {
@@ -11,7 +10,10 @@ namespace LansaLin.Base.Enums
         /// Все данные не корректны
         /// </summary>
         AllNo = 1,
-        Deleted = 2
+        /// <summary>
+        /// Протокол отменен (удален)
+        /// </summary>
+        Deleted = -100
     }
 
     /// <summary>
