@@ -9,6 +9,7 @@ using EMC.Api.Base.Server;
 using LansaLin.Base.Models.Api.Request.Shared;
 using LansaLin.Core.Cache;
 using LansaLin.Core.Common;
+using LansaLin.Core.Interfaces;
 using LansaLin.Core.Methods;
 using LansaLin.Core.Methods.Front;
 using LansaLin.Core.Methods.IdentificationLogics;
@@ -31,6 +32,10 @@ namespace LansaLin.Example
         public string SemanticGeneratorKey { get; set; }
         public int CacheUpdateMinutes { get; set; }
         public uint PatientId { get; set; }
+        /// <summary>
+        /// Логика идентификации: Parsing или GenerateSemantic
+        /// </summary>
+        public string Identification { get; set; }
     }
 
     /// <summary>
@@ -63,8 +68,10 @@ namespace LansaLin.Example
             }
             _ = new CacheUpdater(NullLogger<CacheUpdater>.Instance, settings.CacheUpdateMinutes, cacheManager);
 
-            var parsing = new Parsing(NullLogger<Parsing>.Instance, cacheManager, requestManager);
-            var formalizeManager = new FormalizeManager(NullLogger<FormalizeManager>.Instance, requestManager, parsing);
+            IIdentificatio identification = settings.Identification == "GenerateSemantic"
+                ? new GenerateSemantic(NullLogger<GenerateSemantic>.Instance, requestManager)
+                : new Parsing(NullLogger<Parsing>.Instance, cacheManager, requestManager);
+            var formalizeManager = new FormalizeManager(NullLogger<FormalizeManager>.Instance, requestManager, identification);
             var store = new EMCStore();
             var transferrer = new Transferrer(NullLogger<Transferrer>.Instance, formalizeManager, new EMCWriter(store), new EMCReader(store));
             var technical = new Technical(NullLogger<FrontTransferrer>.Instance, requestManager, cacheManager);

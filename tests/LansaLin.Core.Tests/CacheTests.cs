@@ -12,7 +12,10 @@ namespace LansaLin.Core.Tests
 {
     /// <summary>
     /// The cache built from the knowledge base stand-in, its updater, and Front.Technical over it.
+    /// Run apart from the parallel tests, so that the updater's timer is not kept waiting for a pool thread.
     /// </summary>
+    [CollectionDefinition(nameof(CacheTests), DisableParallelization = true)]
+    [Collection(nameof(CacheTests))]
     public class CacheTests
     {
         private static (CacheManager cache, Technical technical) NewUnbuilt()

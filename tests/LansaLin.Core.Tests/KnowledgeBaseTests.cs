@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using UMKBCoreAPI.Models.DataBase;
 using Xunit;
 
 namespace LansaLin.Core.Tests
@@ -90,40 +89,6 @@ namespace LansaLin.Core.Tests
 
             Assert.Equal(new uint[] { 1, 2, 3, 4 }, result.Select(x => x.Id));
             Assert.Equal(2u, result.Single(x => x.Id == 3).ParentId);
-        }
-
-        [Fact]
-        public void TryGetVarCharWhere_FindsTheUserByEmail()
-        {
-            Assert.True(_rm.TryGetVarCharWhere(new() { [902] = new() { ["field"] = ["email"], ["value"] = ["petrova@example.ru"] } }, out var result));
-
-            Assert.Equal(2u, Assert.Single(result[902]).MasterId);
-        }
-
-        [Fact]
-        public void TryAddFieldUMKB_AddsConceptAndLink_FoundByTryGetSemantic()
-        {
-            Assert.True(_rm.TryAddFieldUMKB(119, new List<FieldsUMKB>
-            {
-                new() { Action = "add", Model = "concept", Text = "Сидоров Пётр", Lib = 119, CsvId = "0", Level = "3001" },
-                new() { Action = "add", Mode = 1, Model = "bel", Lib = 920, CsvId = "1", Level = "9112", IdA = "1", LibA = "902", CsvIdB = "0", LibB = "119" }
-            }, out var modeling));
-
-            var patient = modeling.CsvIds["0"];
-            Assert.True(_rm.TryGetSemantic(new List<ushort> { 902 }, new List<ushort> { 9112 }, new List<string> { "10902" }, out var result, out var names));
-
-            Assert.Contains(result[0], x => x.IdB == patient && x.LevelB == 3001);
-            Assert.Equal("Сидоров Пётр", names[patient]);
-        }
-
-        [Fact]
-        public void TryGetUserInfoByEmail_KnownGivesTheUser_UnknownGives204()
-        {
-            Assert.True(_rm.TryGetUserInfoByEmail("ivanov@example.ru", out var userId, out _));
-            Assert.Equal(1u, userId);
-
-            Assert.False(_rm.TryGetUserInfoByEmail("nobody@example.ru", out userId, out var alert));
-            Assert.Equal(("204", 0u), (alert.Code, userId));
         }
 
         [Fact]

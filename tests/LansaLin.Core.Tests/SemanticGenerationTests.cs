@@ -93,13 +93,13 @@ namespace LansaLin.Core.Tests
         {
             var rm = _fixture.NewRequestManager();
             var formalizeManager = new FormalizeManager(NullLogger<FormalizeManager>.Instance, rm, new GenerateSemantic(NullLogger<GenerateSemantic>.Instance, rm));
-            List<Protocol> Protocols() => new List<Protocol> { new Protocol { Name = "Осмотр терапевта", Text = "Сухой кашель. Температура тела 38,5 °C." } };
+            List<Protocol> Protocols() => new List<Protocol> { new Protocol { Name = "Осмотр терапевта", Text = "Жалобы на сухой кашель в груди. Температура тела 38,5 °C." } };
 
             Assert.True(formalizeManager.TryFormalizeProtocols(Protocols(), RecordStatus.None, 1, DateTime.Now, null, null, null, out var protocols, out _));
 
             var events = protocols.Single().Events;
             Assert.Equal(new[] { ("кашель", 10025ul), ("температура тела", 10044ul) }, events.Select(x => (x.Name, x.LibId)));
-            Assert.Equal(("сухой", 40025ul), (events[0].Clarifications.Single().Name, events[0].Clarifications.Single().LibId));
+            Assert.Equal(new[] { ("сухой", 40025ul), ("грудная клетка", 10006ul) }, events[0].Clarifications.Select(x => (x.Name, x.LibId)));
 
             Assert.True(formalizeManager.TryFormalizeElement(Protocols(), RecordStatus.None, 1, DateTime.Now, null, null, null, out var elements, out _, out _));
 

@@ -142,20 +142,25 @@ namespace LansaLin.Core.Tests
         }
 
         [Fact]
-        public void TryReplaceProtocolsByHeaderIds_ModifiesAStoredProtocol_AnUnknownOneFails()
+        public void TryReplaceProtocolsByHeaderIds_ModifiesAStoredProtocol_AnUnknownOrDeletedOneFails()
         {
             var old = Write(NewRecord(Date))[0];
+            var deletedRecord = NewRecord(Date);
+            deletedRecord.Status = RecordStatus.Deleted;
+            var deleted = Write(deletedRecord)[0];
             var newDate = Date.AddHours(1);
 
             Assert.True(_s.Transferrer.TryReplaceProtocolsByHeaderIds(new()
             {
                 [old] = new ProtocolExtended { LibId = 20081, Date = newDate, Events = new() { Ev(10025) } },
-                ["unknown"] = new ProtocolExtended { LibId = 20081, Events = new() { Ev(10025) } }
+                ["unknown"] = new ProtocolExtended { LibId = 20081, Events = new() { Ev(10025) } },
+                [deleted] = new ProtocolExtended { LibId = 20081, Events = new() { Ev(10025) } }
             }, 10120, out var result, out _));
 
             Assert.Equal((ProtocolResultStatus.Modified, newDate), (result[old].Status, result[old].Date));
             Assert.NotEqual(old, result[old].HeaderId);
             Assert.Equal((ProtocolResultStatus.Fail, "Протокол не найден!"), (result["unknown"].Status, result["unknown"].Comment));
+            Assert.Equal((ProtocolResultStatus.Fail, "Протокол отменен!"), (result[deleted].Status, result[deleted].Comment));
             Assert.True(_s.Transferrer.TryReadProtocols(new() { old, result[old].HeaderId }, out var read, out _));
             Assert.Equal(new[] { result[old].HeaderId }, read.Keys);
             Assert.Equal(newDate, read[result[old].HeaderId].Date);

@@ -1,4 +1,3 @@
-
 using Microsoft.Extensions.Logging;
 
 using System;
@@ -12,9 +11,6 @@ using LansaLin.Core.Interfaces.Common;
 
 using Interfaces = UMKBCoreAPI.Interfaces;
 using UMKBModels = UMKBCoreAPI.Models;
-
-
-
 
 namespace LansaLin.Core.Common.Converters
 {

@@ -667,7 +667,7 @@ namespace LansaLin.Core.Methods.Front
 
             if (!protocol.Date.HasValue)
             {
-                protocol.Date = DateTime.Now;
+                protocol.Date = DateTime.UtcNow;
             }
 
             if (!TryGetAllRulesByUserIdFromUMKB(authorUserId, out HashSet<ILibId> patients, out HashSet<ILibId> authors, out alert))

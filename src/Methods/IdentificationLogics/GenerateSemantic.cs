@@ -120,7 +120,7 @@ namespace LansaLin.Core.Methods.IdentificationLogics
                                         // calls below.
                                         if (!eventParentPhasNum.TryGetValue(eventParent, out var phas))
                                             eventParentPhasNum.Add(eventParent, phas = 0);
-                                        else eventParentPhasNum[eventParent] = phas + 1;
+                                        else eventParentPhasNum[eventParent] = ++phas;
 
                                         cLibIdMap.Add(new ParentKey1(eventParent, phas), Converters.GetLongID(n.PointB.Lib, n.PointB.Id));
                                         cNameMap.Add(new ParentKey1(eventParent, phas), n.Name);

@@ -5,10 +5,10 @@ namespace LansaLin.Base.Extensions
     public static class BindingElementTypeExtensions
     {
         /// <summary>
-        /// Тип элемента по классу связи с родителем: протокол → событие and the division of a
-        /// parametric event give Concept, event → character/research give Clarification,
-        /// event → localization gives Localization; a plain parent → child link says nothing of
-        /// the element, so it and any other class give Unknown.
+        /// Тип элемента по классу связи с родителем: протокол → событие и деление
+        /// параметрического события — Concept, событие → характер/исследование —
+        /// Clarification, событие → локализация — Localization; простая связь родитель →
+        /// потомок ничего не говорит об элементе, поэтому она и прочие классы — Unknown.
         /// </summary>
         public static CreationElementType ToType(this BindingElementType type) => type switch
         {

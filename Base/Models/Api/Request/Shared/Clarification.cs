@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using LansaLin.Base.Models.Api.Request.Shared.Satellite;
+
+namespace LansaLin.Base.Models.Api.Request.Shared
+{
+    /// <summary>
+    /// Уточнение события или другого уточнения
+    /// </summary>
+    public class Clarification
+    {
+        public ulong LibId { get; set; }
+        public string Name { get; set; }
+        public double? Value { get; set; }
+        public List<Clarification> Clarifications { get; set; }
+        public ContainerAdapter SatelliteData { get; set; }
+    }
+}
