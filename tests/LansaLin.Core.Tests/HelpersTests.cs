@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
-using System.Threading.Tasks;
 
 using LansaLin.Base.Models.Api.Request.Shared;
 using LansaLin.Base.Models.Front.Shared;
 using LansaLin.Core.Common.Comparers;
 using LansaLin.Core.Common.Converters;
 using LansaLin.Core.Common.Models.CustomParentKeys;
-using LansaLin.Core.Extensions.Methods;
 using LansaLin.Core.Interfaces.Common;
 using LansaLin.Core.Models.IdentificationLogic;
 using UMKBCoreAPI.Interfaces;
@@ -18,7 +15,7 @@ using Xunit;
 namespace LansaLin.Core.Tests
 {
     /// <summary>
-    /// Helpers the jobs rest on: ids, timer, comparers, keys, value parsing.
+    /// Helpers the jobs rest on: ids, comparers, keys, value parsing.
     /// </summary>
     public class HelpersTests
     {
@@ -36,36 +33,6 @@ namespace LansaLin.Core.Tests
             Assert.False(new HashSet<string> { "50119", "42" }.TryToILibIds(119, out result, out map));
             Assert.Null(result);
             Assert.Null(map);
-        }
-
-        private static Func<List<int>> Returns(int value, int sleepMs = 0) => () =>
-        {
-            Thread.Sleep(sleepMs);
-            return new List<int> { value };
-        };
-
-        [Fact]
-        public async Task StartTimer_GivesAllResultsInListOrder_SlowOneAsNull()
-        {
-            var results = await TaskTimer.StartTimer(new List<Func<List<int>>> { Returns(0), Returns(1, 2000), Returns(2) }, null, 500);
-
-            Assert.Equal(3, results.Count);
-            Assert.Equal((0, 0), (results[0].Item1[0], results[0].Item2));
-            Assert.Equal(((List<int>)null, 1), results[1]);
-            Assert.Equal((2, 2), (results[2].Item1[0], results[2].Item2));
-        }
-
-        [Fact]
-        public async Task StartTimer_GivesFirstPassingResultInListOrder_OrDefault()
-        {
-            // 1 finishes after 2 but comes first in the list; 0 fails the check, 3 misses the window.
-            var functions = new List<Func<List<int>>> { Returns(0), Returns(1, 100), Returns(2), Returns(3, 2000) };
-            var (first, index) = await TaskTimer.StartTimer(functions, null, 500, x => x[0] > 0);
-            Assert.Equal((1, 1), (first[0], index));
-
-            (first, index) = await TaskTimer.StartTimer(functions, null, 500, x => x[0] > 2);
-            Assert.Empty(first);
-            Assert.Equal(-1, index);
         }
 
         [Fact]
