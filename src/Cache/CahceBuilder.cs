@@ -579,9 +579,8 @@ namespace LansaLin.Core.Cache
                                 if (!caheBindinDatas.ContainsKey(bindingKey0))
                                     caheBindinDatas.Add(bindingKey0, bindingValue0);
 
-                                // If this pair was already added in the level-1 branch above, Add
-                                // throws.
-                                bindingDatas.Add(bindingKey0, bindingValue0);
+                                // A named level-1 node already has this pair from the branch above.
+                                bindingDatas.TryAdd(bindingKey0, bindingValue0);
                             }
                         }
                     }                   
@@ -623,10 +622,10 @@ namespace LansaLin.Core.Cache
                         var strId = id.Value.ToString();
                         parametricLibids.Add(id.Value);
                         parametricLibidsStr.Add(strId);
-                        // The map is keyed by the link's own Id, and Add throws if the same Id
-                        // appears twice. It is read later to borrow units from the base concept
-                        // when an event has none of its own.
-                        parametricMap.Add(plex.Id.ToString(), strId);
+                        // The map is keyed by the event at the other end of the link, and its first
+                        // base concept is kept. It is read later to borrow units from the base
+                        // concept when an event has none of its own.
+                        parametricMap.TryAdd((id.Value == plex.IdA ? plex.IdB : plex.IdA).ToString(), strId);
                     }
                 }
             }
@@ -1128,9 +1127,9 @@ namespace LansaLin.Core.Cache
 
                         if (cacheElements.TryGetValue(idB, out var childElement))
                         {
-                            // When parents come from bindingParents, each one must already be a
-                            // cached element, or the indexer throws.
-                            foreach (var parent in parents)
+                            // Parents from bindingParents that were not cached (unnamed events
+                            // and level-1 nodes) are skipped.
+                            foreach (var parent in parents.Where(cacheElements.ContainsKey))
                             {
                                 if (childElement.Parents == null)
                                     childElement.Parents = new HashSet<string>();
@@ -1156,7 +1155,7 @@ namespace LansaLin.Core.Cache
                                 Parents = new HashSet<string>()
                             });
 
-                            foreach (var parent in parents)
+                            foreach (var parent in parents.Where(cacheElements.ContainsKey))
                             {
                                 childElement.Parents.Add(parent);
                                 cacheElements[parent].ChieldCacheElements.Add(idB);
@@ -1301,11 +1300,9 @@ namespace LansaLin.Core.Cache
                         {
                             if (childElement.Parents == null) childElement.Parents = new HashSet<string>();
 
-                            foreach (var parent in parents)
+                            foreach (var parent in parents.Where(cacheElements.ContainsKey))
                             {
                                 childElement.Parents.Add(parent);
-                                // Each recorded parent must be a cached element, or the indexer
-                                // throws.
                                 cacheElements[parent].ChieldCacheElements.Add(idB);
 
                                 var key = new Key2S<string>(parent, idB);
@@ -1326,7 +1323,7 @@ namespace LansaLin.Core.Cache
                                 Parents = new HashSet<string>()
                             });
 
-                            foreach (var parent in parents)
+                            foreach (var parent in parents.Where(cacheElements.ContainsKey))
                             {
                                 childElement.Parents.Add(parent);
                                 cacheElements[parent].ChieldCacheElements.Add(idB);

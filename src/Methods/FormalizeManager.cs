@@ -97,13 +97,13 @@ namespace LansaLin.Core.Methods
                 }
             }
 
-            // Events deferred per header are added to their protocol. The loop stops at the first
-            // header without a protocol element, so later headers are not processed either.
+            // Events deferred per header are added to their protocol. A header without a protocol
+            // element is skipped, and later headers are still processed.
             foreach (var elementsByHeader in eventsByHeaders)
             {
                 if (!protocolDatas.TryGetValue(elementsByHeader.Key, out ProtocolDataExtended protocol))
                 {
-                    break;
+                    continue;
                 }
 
                 // New keys continue after the current last key. For example, existing keys 0 and 1
@@ -160,7 +160,12 @@ namespace LansaLin.Core.Methods
             record = null;
             ExtractProtocolDatasFromEMCElements(elements, out Dictionary<string, ProtocolDataExtended> protocolDatas, out RecordStatus? status, out ObjectConcept author, out ObjectConcept clinic, out ObjectConcept department);
 
-            // status.Value throws InvalidOperationException when no protocol element set a status.
+            // Without a protocol element no status is set, and there is no record.
+            if (!status.HasValue)
+            {
+                return false;
+            }
+
             record = new Record()
             {
                 Patient = new ObjectConcept() { Id = patientId },
@@ -288,7 +293,12 @@ namespace LansaLin.Core.Methods
             var ulongIds = new HashSet<ulong>();
             foreach (var item in protocols)
             {
+                // A group without a protocol element has a null entry, and it has no names.
                 var protocol = item.Value;
+                if (protocol is null)
+                {
+                    continue;
+                }
                 if (protocol.Patient is not null && string.IsNullOrEmpty(protocol.Patient.Name))
                 {
                     // Patient, author and department or clinic ids are turned into long ids with
@@ -349,6 +359,10 @@ namespace LansaLin.Core.Methods
             foreach (var item in protocols)
             {
                 var protocol = item.Value;
+                if (protocol is null)
+                {
+                    continue;
+                }
                 if (protocol.Patient is not null && string.IsNullOrEmpty(protocol.Patient.Name))
                 {
                     var ulongId = Converters.GetLongID(119, protocol.Patient.Id);

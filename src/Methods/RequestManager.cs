@@ -743,9 +743,8 @@ namespace LansaLin.Core.Methods
                     { 
                         int indxL = -1;
 
-                        // IndexOf gives the first match. If the same id string were queued twice
-                        // in one batch, only the first copy would get edges.
-                        if ((indxL = searchingLibIds.IndexOf(indx.IdA.ToString())) >= 0)
+                        // Every copy of an id queued twice in one batch gets the edge.
+                        while ((indxL = searchingLibIds.IndexOf(indx.IdA.ToString(), indxL + 1)) >= 0)
                         {
                             responseGraphs[indxL].Add(indx);
                         }
@@ -863,7 +862,7 @@ namespace LansaLin.Core.Methods
 
                         int indxL = -1;
 
-                        if ((indxL = searchingLibIds.IndexOf(indx.IdA.ToString())) >= 0)
+                        while ((indxL = searchingLibIds.IndexOf(indx.IdA.ToString(), indxL + 1)) >= 0)
                         {
                             responseGraphs[indxL].Add(indx);
                         }
@@ -1019,7 +1018,7 @@ namespace LansaLin.Core.Methods
 
                         int indxL = -1;
 
-                        if ((indxL = searchingLibIds.IndexOf(indx.IdA.ToString())) >= 0)
+                        while ((indxL = searchingLibIds.IndexOf(indx.IdA.ToString(), indxL + 1)) >= 0)
                         {
                             responseGraphs[indxL].Add(indx);
                         }

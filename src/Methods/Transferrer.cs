@@ -458,10 +458,11 @@ namespace LansaLin.Core.Methods
                     $"Не удалось получить данные из ЭМК!");
                 return false;
             }
-            // A patient with no entry in the result gives true with records and alert left null.
-            // Callers must not assume non-null outs on this path.
+            // A patient with no entry in the result has no records.
             if (!response.Result.TryGetValue(patientUmkid, out List<EMCElement>? elements))
             {
+                records = new();
+                alert = Alert.GetOk($"Успешный запрос.");
                 return true;
             }
             // Elements are grouped by RootId, and each group is converted into one Record.
@@ -688,7 +689,8 @@ namespace LansaLin.Core.Methods
                     uintMap.Add(patient, id);
                 }
                 Converters.GetPairID(idL, out ushort lib, out id);
-                if(lib != 119)
+                // An id beyond the uint range is read only as a long id.
+                if(lib != 119 && idL <= uint.MaxValue)
                 {
                     if (!uint.TryParse(patient, out id))
                     {
@@ -1001,9 +1003,9 @@ namespace LansaLin.Core.Methods
                 {
                     foreach (var patientElements in response.Result)
                     {
-                        // Patient keys are compared with ==. This checks reference equality unless
-                        // ILibId types overload the operator, and it does not call Equals.
-                        if(patientElements.Key == group.Key)
+                        // Patient keys are compared by value: the response's keys need not be the
+                        // request's own instances.
+                        if(patientElements.Key.Equals(group.Key))
                         {
                             foreach (var element in patientElements.Value)
                             {

@@ -6,6 +6,11 @@ using LansaLin.Base.Enums;
 using LansaLin.Core.Cache;
 using LansaLin.Core.Methods.Front;
 using Microsoft.Extensions.Logging.Abstractions;
+using UMKBCoreAPI.Interfaces;
+using UMKBCoreAPI.Models.Api.Requests.Anj;
+using UMKBCoreAPI.Models.Api.Responses;
+using UMKBCoreAPI.Models.Api.Responses.Anj;
+using UMKBCoreAPI.Server;
 using Xunit;
 
 namespace LansaLin.Core.Tests
@@ -23,6 +28,18 @@ namespace LansaLin.Core.Tests
             var requestManager = TestServices.NewRequestManager();
             var cache = TestServices.NewCacheManager(requestManager, build: false);
             return (cache, new Technical(NullLogger<Methods.Front.Transferrer>.Instance, requestManager, cache));
+        }
+
+        /// <summary>
+        /// The knowledge base whose concept search answers an error.
+        /// </summary>
+        private sealed class FailingSearchUmkb(UmkbApi umkb) : IUmkbApiInterface, IAnjApi
+        {
+            public IUmkbApi Umkb => umkb;
+            public IAnjApi Anj => this;
+            public IParsApi Pars => umkb;
+            public IUserApi User => umkb;
+            public ResponseSearchConceptList SearchConceptList(RequestSearchConceptList request) => new() { Alert = Alert.GetInternalError("Поиск недоступен!") };
         }
 
         [Fact]
@@ -50,8 +67,10 @@ namespace LansaLin.Core.Tests
 
             Assert.True(technical.TryGetCreationPattern(20081, out var pattern, out var type, out _));
             Assert.Equal(ProtocolType.Default, type);
-            Assert.Equal(17, pattern.Count);
+            Assert.Equal(18, pattern.Count);
             Assert.Equal(("температура тела", "°C"), (pattern["10044"].Name, pattern["10044"].SatelliteData.ValueUnits.Single().Units.Single().Name));
+            // A division without units of its own takes those of its base concept.
+            Assert.Equal("°C", pattern["30044"].SatelliteData.ValueUnits.Single().Units.Single().Name);
             Assert.Equal("мм рт. ст.", pattern["20044"].SatelliteData.ValueUnits.Single().Units.Single().Name);
             Assert.Equal(new[] { "10025" }, pattern["40025"].Parents);
             Assert.Equal(new[] { "10025" }, pattern["10006"].Parents);
@@ -67,11 +86,12 @@ namespace LansaLin.Core.Tests
         [Fact]
         public void TryGetElements_TopLevel_ChildrenOfAnEvent_TypeFilter_Search_TenAtMost()
         {
-            var technical = TestServices.NewServices().Technical;
+            var s = TestServices.NewServices();
+            var technical = s.Technical;
 
             Assert.True(technical.TryGetElements(20081, null, null, null, out var elements, out int count, out var type, out _));
-            Assert.Equal((ProtocolType.Default, 4), (type, count));
-            Assert.Equal(new[] { "10025", "10044", "20044", "30025" }, elements.Keys.OrderBy(x => x));
+            Assert.Equal((ProtocolType.Default, 5), (type, count));
+            Assert.Equal(new[] { "10025", "10044", "20044", "30025", "30044" }, elements.Keys.OrderBy(x => x));
 
             Assert.True(technical.TryGetElements(20081, "10025", null, null, out elements, out count, out _, out _));
             Assert.Equal(new[] { "сухой", "грудная клетка" }, elements.Values.Select(x => x.Name).OrderByDescending(x => x));
@@ -85,6 +105,11 @@ namespace LansaLin.Core.Tests
 
             Assert.True(technical.TryGetElements(20081, "30025", null, null, out elements, out count, out _, out _));
             Assert.Equal((10, 11), (elements.Count, count));
+
+            var failing = new Technical(NullLogger<Methods.Front.Transferrer>.Instance,
+                new Methods.RequestManager(NullLogger<Methods.RequestManager>.Instance, new FailingSearchUmkb(s.Umkb)), s.CacheManager);
+            Assert.False(failing.TryGetElements(20081, null, "каш", null, out _, out _, out _, out var alert));
+            Assert.Equal("400", alert.Code);
         }
 
         [Fact]

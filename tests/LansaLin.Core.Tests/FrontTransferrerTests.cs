@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LansaLin.Base.Enums;
+using Record = LansaLin.Base.Models.Api.Request.Record;
 using LansaLin.Base.Models.Api.Request.Shared;
 using LansaLin.Base.Models.Front.Shared;
 using UMKBCoreAPI.Interfaces;
@@ -120,7 +121,8 @@ namespace LansaLin.Core.Tests
         public void TryGetPatientsProtocolsByAuthorUserId_AnswersOnlyTheDoctorsOwnPatients()
         {
             string own = Add(NewProtocol(20081, "Осмотр терапевта", "Жалобы на кашель.", DateTime.UtcNow.AddHours(-1)), 2);
-            Add(NewProtocol(20081, "Осмотр терапевта", "Жалобы на кашель.", DateTime.UtcNow.AddHours(-1), 2), 1);
+            Assert.True(_s.Transferrer.TryWriteRecord(new Record { Patient = new ObjectConcept { Id = 2 }, Date = DateTime.UtcNow.AddHours(-1),
+                Protocols = [NewProtocol(20081, "Осмотр терапевта", "Жалобы на кашель.", DateTime.UtcNow).ToProtocolExtended()] }, out _, out _));
 
             Assert.True(_s.Front.TryGetPatientsProtocolsByAuthorUserId(1, ["10119", "20119"], null, null, out var result, out var alert), alert?.Message);
             var groups = Assert.Single(result, x => x.Key == "10119").Value.ProtocolGroups;
@@ -139,6 +141,11 @@ namespace LansaLin.Core.Tests
 
             Assert.Equal(ProtocolResultStatus.Success, result.ProtocolResult.Status);
             Assert.NotNull(result.ProtocolResult.HeaderId);
+
+            // A doctor writes for the doctor's own patients only.
+            Assert.True(_s.Front.TryAddProtocol(NewProtocol(20081, "Осмотр терапевта", "Жалобы на кашель.", DateTime.UtcNow, 1), 1, out _, out alert), alert?.Message);
+            Assert.False(_s.Front.TryAddProtocol(NewProtocol(20081, "Осмотр терапевта", "Жалобы на кашель.", DateTime.UtcNow, 2), 1, out _, out alert));
+            Assert.Equal("400", alert.Code);
         }
 
         [Fact]
@@ -149,6 +156,9 @@ namespace LansaLin.Core.Tests
             Assert.True(_s.Front.TryReplaceProtocol(headerId, NewProtocol(20081, "Осмотр терапевта", "Жалобы на головная боль.", DateTime.UtcNow), 2, out var result, out var alert), alert?.Message);
 
             Assert.Equal(ProtocolResultStatus.Modified, result.Status);
+
+            Assert.False(_s.Front.TryReplaceProtocol(result.HeaderId, NewProtocol(20081, "Осмотр терапевта", "Жалобы на кашель.", DateTime.UtcNow, 2), 1, out _, out alert));
+            Assert.Equal("400", alert.Code);
         }
 
         [Fact]

@@ -56,29 +56,35 @@ namespace LansaLin.Core.Tests
             Assert.True(_rm.TryGetSemantic(new List<ushort> { 81, 25 }, new List<ushort> { 2, 1065, 1407 }, new List<string> { "20081", "20025" }, out var result, out var names, deep: 2));
 
             Assert.All(result[0], x => Assert.Equal(20081ul, x.IdA));
-            Assert.Equal(new ulong[] { 30081, 10025, 20025, 10044, 20044 }, result[0].Select(x => x.IdB));
+            Assert.Equal(new ulong[] { 30081, 10025, 20025, 10044, 20044, 30044 }, result[0].Select(x => x.IdB));
             Assert.Equal(30025ul, Assert.Single(result[1]).IdB);
             Assert.Equal("Осмотр терапевта", names[20081]);
             Assert.Equal("головная боль", names[30025]);
+
+            // Two keys with one id in one batch both get its links.
+            Assert.True(_rm.TryGetSemantic(new List<ushort> { 25 }, new List<ushort> { 2 }, new Dictionary<int, ulong> { [1] = 20025, [2] = 20025 }, out var keyed, out _));
+            Assert.Equal(30025ul, Assert.Single(keyed[2]).IdB);
         }
 
         [Fact]
         public void TryGetSemanticParents_GivesTheChainUpToTheDefaultProtocol()
         {
-            Assert.True(_rm.TryGetSemanticParents(new List<ushort> { 81 }, new List<string> { "30081", "10081" }, out var result));
+            Assert.True(_rm.TryGetSemanticParents(new List<ushort> { 81 }, new List<string> { "30081", "10081", "30081" }, out var result));
 
             Assert.Equal(new[] { (30081ul, 20081ul), (20081ul, 10081ul) }, result[0].Select(x => (x.IdA, x.IdB)));
             Assert.Empty(result[1]);
+            Assert.Equal(result[0], result[2]);
         }
 
         [Fact]
         public void TryGetSemanticChields_SendsTheDepthAskedFor()
         {
             Assert.True(_rm.TryGetSemanticChields(new List<ushort> { 81 }, new List<string> { "10081" }, out var shallow, out _, deep: 1));
-            Assert.True(_rm.TryGetSemanticChields(new List<ushort> { 81 }, new List<string> { "10081" }, out var deep, out var names));
+            Assert.True(_rm.TryGetSemanticChields(new List<ushort> { 81 }, new List<string> { "10081", "10081" }, out var deep, out var names));
 
             Assert.Equal(20081ul, Assert.Single(shallow[0]).IdB);
             Assert.Equal(new[] { (10081ul, 20081ul), (20081ul, 30081ul) }, deep[0].Select(x => (x.IdA, x.IdB)));
+            Assert.Equal(deep[0], deep[1]);
             Assert.Equal("Повторный осмотр терапевта", names[30081]);
         }
 

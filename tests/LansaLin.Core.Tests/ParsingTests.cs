@@ -34,6 +34,11 @@ namespace LansaLin.Core.Tests
 
             var value = Assert.Single(elements.Single(x => x.EndId == "10044").SatelliteData.Values);
             Assert.Equal((38.5, 1L, "градус Цельсия"), (value.Value, value.UnitId, value.UnitName));
+
+            // Two findings of one sentence keep their own events.
+            protocols[0].Text = "Кашель беспокоит по утрам, головная боль.";
+            Assert.True(_s.FormalizeManager.TryFormalizeProtocols(protocols, RecordStatus.None, 1, DateTime.Now, null, null, null, out result, out _));
+            Assert.Equal(new ulong[] { 10025, 30025 }, Assert.Single(result).Events.Select(x => x.LibId));
         }
 
         [Fact]

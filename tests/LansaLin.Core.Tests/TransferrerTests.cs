@@ -1,12 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using EMC.Api.Base.Interfaces;
+using EMC.Api.Base.Models;
 using EMC.Api.Base.Models.Enums;
+using EMC.Api.Base.Models.Reading.Requests;
+using EMC.Api.Base.Models.Reading.Responses;
+using EMC.Api.Base.Server;
 using LansaLin.Base.Enums;
 using Record = LansaLin.Base.Models.Api.Request.Record;
 using LansaLin.Base.Models.Api.Request.Shared;
 using UMKBCoreAPI.Interfaces;
 using UMKBCoreAPI.Models;
+using UMKBCoreAPI.Models.Api.Responses;
+using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace LansaLin.Core.Tests
@@ -38,6 +46,21 @@ namespace LansaLin.Core.Tests
                     new() { LibId = 40081, Events = new() { Ev(30025) } }
                 }.Concat(more).ToList()
             };
+
+        /// <summary>
+        /// The store's reader answering with patient keys of its own, as a reader over the wire does.
+        /// </summary>
+        private sealed class OwnKeysReader(EMCReader reader) : IReader
+        {
+            public Task<ResponseBase> CheckEntities(PatientsEntitiesCheckRequest request) => reader.CheckEntities(request);
+            public Task<RecordsByHeadersResponse> GetRecordsByHeaders(RecordsByHeadersRequest request) => reader.GetRecordsByHeaders(request);
+
+            public async Task<RecordsByPatientsResponse> GetRecordsByPatients(RecordsByPatientsRequest request)
+            {
+                var response = await reader.GetRecordsByPatients(request);
+                return new() { Alert = response.Alert, Result = response.Result.ToDictionary(x => (ILibId)new UmkbId(x.Key.Lib, x.Key.Id), x => x.Value) };
+            }
+        }
 
         private List<string> Write(Record record)
         {
@@ -109,6 +132,15 @@ namespace LansaLin.Core.Tests
             Assert.Equal(new[] { "Осмотр терапевта", "Первичный осмотр педиатра" }, record.Protocols.Select(x => x.Name));
             Assert.Equal(new[] { "кашель", "температура тела" }, record.Protocols[0].Events.Select(x => x.Name));
             Assert.Equal("сухой", record.Protocols[0].Events[0].Clarifications.Single().Name);
+
+            // Events met before their protocol element wait for it; a header without one does not stop the others.
+            var headers = Write(NewRecord(Date.AddDays(2)));
+            Assert.True(_s.Store.TryGetByHeader(headers[0], out var first));
+            Assert.True(_s.Store.TryGetByHeader(headers[1], out var second));
+            var elements = second.Where(x => x.Type != ElementType.Protocol).Concat(first.Skip(1)).Append(first[0]).ToList();
+            Assert.True(_s.FormalizeManager.TryEMCElementsToRecord(1, Date, elements, out record));
+            Assert.Equal(new ulong[] { 10025, 10044 }, Assert.Single(record.Protocols).Events.Select(x => x.LibId));
+            Assert.False(_s.FormalizeManager.TryEMCElementsToRecord(1, Date, new List<EMCElement>(), out _));
         }
 
         [Fact]
@@ -121,6 +153,10 @@ namespace LansaLin.Core.Tests
             Assert.True(_s.Transferrer.TryReadProtocols(headers.ToHashSet(), out var byHeaders, out _));
             Assert.Equal(new ulong[] { 20081, 40081 }, headers.Select(x => byHeaders[x].LibId));
             Assert.Equal(("Петрова Анна Сергеевна", Date, "Осмотр терапевта"), (byHeaders[headers[0]].Patient.Name, byHeaders[headers[0]].Date, byHeaders[headers[0]].Name));
+            // A group without its protocol element gives no protocol.
+            Assert.True(_s.Store.TryGetByHeader(headers[0], out var elements));
+            Assert.True(_s.FormalizeManager.TryEMCElementsToProtocols(new Dictionary<string, List<EMCElement>> { ["x"] = elements.Skip(1).ToList() }, out var noProtocol));
+            Assert.Null(noProtocol["x"]);
 
             Assert.True(_s.Transferrer.TryReadProtocolsByPatientIds(new() { 1, 2 }, from, to, out var byIds, out _));
             Assert.Equal(headers, byIds[1].Keys);
@@ -130,10 +166,11 @@ namespace LansaLin.Core.Tests
             Assert.Equal(headers, byLongIds[10119].Keys);
             Assert.Empty(byLongIds[20119]);
 
-            Assert.True(_s.Transferrer.TryReadProtocolsByPatientStringIds(new() { "10119", "1", "2" }, from, to, out var byStrings, out _));
+            Assert.True(_s.Transferrer.TryReadProtocolsByPatientStringIds(new() { "10119", "1", "2", "5000000120" }, from, to, out var byStrings, out _));
             Assert.Equal(headers, byStrings["10119"].Keys);
             Assert.Equal(headers, byStrings["1"].Keys);
             Assert.Empty(byStrings["2"]);
+            Assert.Empty(byStrings["5000000120"]);
 
             ILibId one = new UmkbId(119, 1), two = new UmkbId(119, 2);
             Assert.True(_s.Transferrer.TryReadProtocolsByPatientLibIds(new() { one, two }, from, to, out var byLibIds, out _));
@@ -172,13 +209,14 @@ namespace LansaLin.Core.Tests
             var record = NewRecord(Date);
             record.Protocols[1].GroupId = "10081";
             var headers = Write(record);
+            var transferrer = new Methods.Transferrer(NullLogger<Methods.Transferrer>.Instance, _s.FormalizeManager, new EMCWriter(_s.Store), new OwnKeysReader(new EMCReader(_s.Store)));
 
-            Assert.True(_s.Transferrer.TryGetPatientIdsProtocolIdsByGroupIds(new() { [1] = new() { "10081", "2690081" } }, null, null, out var result, out _));
+            Assert.True(transferrer.TryGetPatientIdsProtocolIdsByGroupIds(new() { [1] = new() { "10081", "2690081" } }, null, null, out var result, out _));
             Assert.Equal(new[] { headers[1] }, result[1]["10081"]);
             Assert.Null(result[1]["2690081"]);
 
             ILibId patient = new UmkbId(119, 1);
-            Assert.True(_s.Transferrer.TryGetPatientLibIdsProtocolIdsByGroupIds(new() { [patient] = new() { "10081" } }, null, null, out var byLibIds, out _));
+            Assert.True(transferrer.TryGetPatientLibIdsProtocolIdsByGroupIds(new() { [patient] = new() { "10081" } }, null, null, out var byLibIds, out _));
             Assert.Equal(new[] { headers[1] }, byLibIds[patient]["10081"]);
         }
     }

@@ -39,7 +39,7 @@ namespace LansaLin.Core.Extensions.IdentificationLogics
             // accepted.
             listIndexs.Sort();
 
-            var localEnd = 0;
+            var localEnd = -1;
             for (int i = 0; i < listIndexs.Count; i++)
             {
                 var index = listIndexs[i];
@@ -50,9 +50,9 @@ namespace LansaLin.Core.Extensions.IdentificationLogics
 
                     if (!result.TryGetValue(index, out var @do)) continue;
 
-                    // An object starting before the end of the last accepted object overlaps it,
-                    // so the next result is tried instead.
-                    if (@do.Start < localEnd) continue;
+                    // An object starting at or before the (inclusive) end of the last accepted
+                    // object overlaps it, so the next result is tried instead.
+                    if (@do.Start <= localEnd) continue;
 
                     listDO.Add(@do);
                     // This mutates the shared object, so the marker is also visible to the
@@ -97,9 +97,9 @@ namespace LansaLin.Core.Extensions.IdentificationLogics
                 {
                     var meaningObject = pScenario.MeaningObject[moi];
 
-                    // This starts as 0, not null, so the HasValue checks below are always true.
-                    // The object is then kept, unshifted when no better shift is found.
-                    int? local_FillStartValue = 0;
+                    // This starts as null: an object inside the text is kept unshifted, and one whose
+                    // span runs past the text is skipped when no shift is found.
+                    int? local_FillStartValue = null;
                     // When the object's span runs past the text, a shift is estimated by finding
                     // another object's value, with its last two characters trimmed, in the text.
                     if (meaningObject.OriginTextIndex + meaningObject.OriginTextLength - 1 >= str.Length)
@@ -137,6 +137,12 @@ namespace LansaLin.Core.Extensions.IdentificationLogics
                     try
                     {
                         var bList = false;
+                        // An object far from the last finding starts a finding of its own, so it
+                        // gets its own data and leaves the earlier finding's data as it is.
+                        var lastDO = findedResultForPScenario.LastOrDefault();
+                        if (lastDO != null && localIndex > lastDO.End && Regex.Matches(str.Substring(lastDO.End, localIndex - lastDO.End), @"\s+\S+").Count >= 2)
+                            paramData = null;
+
                         if (!FillParamData(meaningObject, previosDO, ref paramData, ref lastDeny, ref bList)) continue;
 
                         // A Deny pattern stops the rest of this scenario's objects from being
@@ -232,7 +238,12 @@ namespace LansaLin.Core.Extensions.IdentificationLogics
                             }
                         }
                         else if (local_IndexMO.HasValue)
+                        {
+                            // A group that is the scenario's first finding keeps its members'
+                            // values; its span stays as it is.
+                            FillGroupData(previosDO, new DataObject() { Start = localIndex }, ref paramData, main, mainName, localization, localizationName, refUnitId1, unitName1, refValue1, refUnitId2, unitName2, refValue2, ref localIndex, ref localLength);
                             moi = local_IndexMO.Value;
+                        }
 
                         if (skipDataObjectCreation)
                             continue;

@@ -9,7 +9,7 @@ namespace LansaLin.Core.Extensions.Methods
     /// </summary>
     public static class TaskTimer
     {
-        private static Random random = new Random();
+        private static Random random = Random.Shared;
 
         /// <summary>
         /// Converts seconds plus a random jitter to a millisecond window, then delegates.

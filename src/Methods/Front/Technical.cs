@@ -351,7 +351,10 @@ namespace LansaLin.Core.Methods.Front
                 return true;
             }
 
-            Find(searchText, chieldElements, tempProtocolElement, lastElementLibId, elementType, lastElement, out creationElements, out tempCounter, out alert);
+            if (!Find(searchText, chieldElements, tempProtocolElement, lastElementLibId, elementType, lastElement, out creationElements, out tempCounter, out alert))
+            {
+                return false;
+            }
 
             count = tempCounter;
 
@@ -407,6 +410,7 @@ namespace LansaLin.Core.Methods.Front
 
                     // Иначе - добавить в итоговый массив элементов, так как добавление не будет производиться ранее.
                     newElements.Add(chieldElement);
+                    continue;
                 }
 
                 // Children are grouped by binding so each distinct binding needs just one search.

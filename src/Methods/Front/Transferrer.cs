@@ -660,6 +660,30 @@ namespace LansaLin.Core.Methods.Front
             alert = Alert.GetOk();
             return true;
         }
+        /// <summary>
+        /// A protocol is written only for a patient of the author's doctors, the same patients the
+        /// read path answers for.
+        /// </summary>
+        private bool TryCheckAuthorsPatient(HashSet<ILibId> authors, uint patientId, out Alert alert)
+        {
+            alert = null;
+
+            if (!_requestManager.TryGetSemantic(libs: [120], levels: [9113], libIds: authors.Select(x => Converters.GetLongID(x.Lib, x.Id).ToString()).ToList(), out List<List<Plex>> plexess, out Dictionary<ulong, string> _))
+            {
+                alert = Alert.GetInternalError("Не удалось получить пациентов!", "Internal Server Error");
+                return false;
+            }
+
+            ulong patient = Converters.GetLongID(119, patientId);
+            if (!plexess.Any(plexes => plexes.Any(plex => plex.Type == 0 && plex.IdB == patient)))
+            {
+                alert = Alert.GetBadRequest("Пациент не закреплен за врачом!", "Bad Request");
+                return false;
+            }
+
+            return true;
+        }
+
         public bool TryAddProtocol(ProtocolInterface protocol, uint authorUserId, out WriteProtocolResult result, out Alert alert)
         {
             result = null;
@@ -690,6 +714,10 @@ namespace LansaLin.Core.Methods.Front
                 if (authors == null || authors.Count == 0)
                 {
                     alert = Alert.GetBadRequest("Не удалось идентифицировать автора!");
+                    return false;
+                }
+                if (!TryCheckAuthorsPatient(authors, protocol.Patient.Id, out alert))
+                {
                     return false;
                 }
                 protocol.Author = new ObjectConcept() { Id = authors.First().Id };
@@ -753,6 +781,11 @@ namespace LansaLin.Core.Methods.Front
                 if (authors == null || authors.Count == 0)
                 {
                     alert = Alert.GetBadRequest("Не удалось идентифицировать автора!", "Bad Request");
+                    return false;
+                }
+
+                if (!TryCheckAuthorsPatient(authors, protocol.Patient.Id, out alert))
+                {
                     return false;
                 }
 
