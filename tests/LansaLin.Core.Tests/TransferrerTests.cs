@@ -9,12 +9,12 @@ using EMC.Api.Base.Models.Reading.Requests;
 using EMC.Api.Base.Models.Reading.Responses;
 using EMC.Api.Base.Server;
 using LansaLin.Base.Enums;
+using Microsoft.Extensions.Logging.Abstractions;
 using Record = LansaLin.Base.Models.Api.Request.Record;
 using LansaLin.Base.Models.Api.Request.Shared;
 using UMKBCoreAPI.Interfaces;
 using UMKBCoreAPI.Models;
 using UMKBCoreAPI.Models.Api.Responses;
-using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace LansaLin.Core.Tests

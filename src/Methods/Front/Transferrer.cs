@@ -660,6 +660,7 @@ namespace LansaLin.Core.Methods.Front
             alert = Alert.GetOk();
             return true;
         }
+
         /// <summary>
         /// A protocol is written only for a patient of the author's doctors, the same patients the
         /// read path answers for.
