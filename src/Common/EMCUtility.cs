@@ -17,7 +17,7 @@ namespace LansaLin.Core.Common
   internal static class EMCUtility
   {
     /// <summary>
-    /// Only None, AllNo and the markers -100 and -100500 map. Any other value throws, so a new
+    /// Only None, AllNo, Deleted and the marker -100500 map. Any other value throws, so a new
     /// status needs a case here and in the reverse mapping.
     /// </summary>
     internal static ElementStatus RecordStatusToEMCStatus(RecordStatus status)
@@ -25,7 +25,7 @@ namespace LansaLin.Core.Common
       {
         RecordStatus.None => ElementStatus.None,
         RecordStatus.AllNo => ElementStatus.AllNotCorrect,
-        (RecordStatus)(-100) => unchecked((ElementStatus)(-100)),
+        RecordStatus.Deleted => unchecked((ElementStatus)(-100)),
         (RecordStatus)(-100500) => unchecked((ElementStatus)(-100500)),
         _ => throw new Exception("Incorrected Record status!")
       };
@@ -35,7 +35,7 @@ namespace LansaLin.Core.Common
       {
         ElementStatus.None => RecordStatus.None,
         ElementStatus.AllNotCorrect => RecordStatus.AllNo,
-        unchecked((ElementStatus)(-100)) => (RecordStatus)(-100),
+        unchecked((ElementStatus)(-100)) => RecordStatus.Deleted,
         unchecked((ElementStatus)(-100500)) => (RecordStatus)(-100500),
         _ => throw new Exception("Incorrected Record status!")
       };

@@ -284,7 +284,7 @@ namespace LansaLin.Core.Methods.Front
                 foreach (string key in keyValue.Value.Keys)
                 {
                     ProtocolExtended protocol = keyValue.Value[key];
-                    if(protocol.Status == (Base.Enums.RecordStatus)(-100))
+                    if(protocol.Status == Base.Enums.RecordStatus.Deleted)
                     {
                         keyValue.Value.Remove(key);
                     }
