@@ -2,7 +2,7 @@ using LansaLin.Base;
 using LansaLin.Core.Common.Models;
 using LansaLin.Core.Common.Models.CustomParentKeys;
 using LansaLin.Core.Interfaces.Common;
-using LansaLin.Core.Models.UMKBCoreApiShared.Enums.Semnatic;
+using LansaLin.Core.Models.UMKBCoreApiShared.Enums.Semantic;
 using LansaLin.Core.Models.UMKBCoreApiShared.Requests;
 using LansaLin.Core.Models.UMKBCoreApiShared.SemanticGenerator;
 using LansaLin.Core.Models.UMKBCoreApiShared.Responses;

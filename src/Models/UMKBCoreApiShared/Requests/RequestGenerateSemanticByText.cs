@@ -1,7 +1,7 @@
 using LansaLin.Core.Models.UMKBCoreApiShared.SemanticGenerator;
 using System.Collections.Generic;
 using UMKBCoreAPI.Interfaces;
-using LansaLin.Core.Models.UMKBCoreApiShared.Enums.Semnatic;
+using LansaLin.Core.Models.UMKBCoreApiShared.Enums.Semantic;
 
 namespace LansaLin.Core.Models.UMKBCoreApiShared.Requests
 {

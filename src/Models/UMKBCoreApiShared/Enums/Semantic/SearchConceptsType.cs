@@ -1,4 +1,4 @@
-namespace LansaLin.Core.Models.UMKBCoreApiShared.Enums.Semnatic
+namespace LansaLin.Core.Models.UMKBCoreApiShared.Enums.Semantic
 {
     /// <summary>
     /// How concepts are searched.
