@@ -243,33 +243,33 @@ namespace LansaLin.Core.Cache
 
                 foreach (var plex in plexList)
                 {
-                    ulong? mainessageId = null;
+                    ulong? parentId = null;
                     ulong? childId = null;
 
                     // A side at level 1 is a grouping node, not a protocol, so it is left out.
                     if (plex.LevelA != 1)
-                        mainessageId = plex.IdA;
+                        parentId = plex.IdA;
 
                     if (plex.LevelB != 1)
                         childId = plex.IdB;
 
                     // protocolGroups guards against Dictionary.Add throwing when the same protocol
                     // occurs in several links. Ids without a name in the result are skipped.
-                    if (mainessageId.HasValue && !protocolGroups.Contains(mainessageId.Value) && protocolElementsNamesDict.TryGetValue(mainessageId.Value, out string name))
+                    if (parentId.HasValue && !protocolGroups.Contains(parentId.Value) && protocolElementsNamesDict.TryGetValue(parentId.Value, out string name))
                     {
-                        var id = mainessageId.Value.ToString();
+                        var id = parentId.Value.ToString();
 
                         protocolElements.Add(id, new ProtocolElement()
                         {
                             Name = name,
-                            LongId = mainessageId.Value,
+                            LongId = parentId.Value,
                             LongIdStr = id
                         });
 
-                        protocolGroups.Add(mainessageId.Value);
+                        protocolGroups.Add(parentId.Value);
                         // Default protocols found in the tree are removed here. Only the ones left
                         // over need a separate name lookup.
-                        defaultProtocolsInt.Remove(mainessageId.Value);
+                        defaultProtocolsInt.Remove(parentId.Value);
                     }
 
                     if (childId.HasValue && !protocolGroups.Contains(childId.Value) && protocolElementsNamesDict.TryGetValue(childId.Value, out string childName))
@@ -485,8 +485,8 @@ namespace LansaLin.Core.Cache
             bindingDatas = new Dictionary<Key2S<string>, BindingData>();
 
             var bindingParents = new Dictionary<string, HashSet<string>>();
-            var nessedParents = new HashSet<string>();
-            var caheBindinDatas = new Dictionary<Key2S<string>, BindingData>();
+            var nestedParents = new HashSet<string>();
+            var cacheBindingDatas = new Dictionary<Key2S<string>, BindingData>();
 
 
             foreach (var eventList in eventSynResult)
@@ -511,7 +511,7 @@ namespace LansaLin.Core.Cache
 
                             parentsSet.Add(idA);
 
-                            nessedParents.Add(idB);
+                            nestedParents.Add(idB);
 
                             var bindingKey0 = new Key2S<string>(idA, idB);
                             var bindingValue0 = new BindingData()
@@ -520,10 +520,10 @@ namespace LansaLin.Core.Cache
                                 Route = plex.Route
                             };
 
-                            // caheBindinDatas keeps the first binding seen for a pair and is the
+                            // cacheBindingDatas keeps the first binding seen for a pair and is the
                             // lookup source when nested children are attached.
-                            if (!caheBindinDatas.ContainsKey(bindingKey0))
-                                caheBindinDatas.Add(bindingKey0, bindingValue0);
+                            if (!cacheBindingDatas.ContainsKey(bindingKey0))
+                                cacheBindingDatas.Add(bindingKey0, bindingValue0);
 
                             // Dictionary.Add throws on a repeated key, so each protocol and event
                             // pair must occur only once at level 1 in the query result.
@@ -576,8 +576,8 @@ namespace LansaLin.Core.Cache
                                     Route = plex.Route
                                 };
 
-                                if (!caheBindinDatas.ContainsKey(bindingKey0))
-                                    caheBindinDatas.Add(bindingKey0, bindingValue0);
+                                if (!cacheBindingDatas.ContainsKey(bindingKey0))
+                                    cacheBindingDatas.Add(bindingKey0, bindingValue0);
 
                                 // A named level-1 node already has this pair from the branch above.
                                 bindingDatas.TryAdd(bindingKey0, bindingValue0);
@@ -666,7 +666,7 @@ namespace LansaLin.Core.Cache
                     // are recorded so deeper children can climb through it.
                     if (plex.LevelB == 1)
                     {
-                        nessedParents.Add(idB);
+                        nestedParents.Add(idB);
                     }
                     else
                     {
@@ -684,13 +684,13 @@ namespace LansaLin.Core.Cache
 
                                     BindingData? bindingData = null;
 
-                                    if (caheBindinDatas.TryGetValue(key, out var data)) bindingData = data;
+                                    if (cacheBindingDatas.TryGetValue(key, out var data)) bindingData = data;
 
                                     // The recursion climbs from the parent through intermediate
                                     // level-1 nodes until it reaches a protocol or a cached event.
                                     // The direct link's binding data is passed when it exists, and
                                     // null otherwise.
-                                    TryFillParentChieldsRecursive(element, parentIdStr, bindingData, protocolElements, cacheElements, bindingDatas, bindingParents, caheBindinDatas);
+                                    TryFillParentChieldsRecursive(element, parentIdStr, bindingData, protocolElements, cacheElements, bindingDatas, bindingParents, cacheBindingDatas);
                                 }
                             }
                             else
@@ -716,9 +716,9 @@ namespace LansaLin.Core.Cache
 
                                         BindingData? bindingData = null;
 
-                                        if (caheBindinDatas.TryGetValue(key, out var data)) bindingData = data;
+                                        if (cacheBindingDatas.TryGetValue(key, out var data)) bindingData = data;
 
-                                        TryFillParentChieldsRecursive(element, parentIdStr, bindingData, protocolElements, cacheElements, bindingDatas, bindingParents, caheBindinDatas);
+                                        TryFillParentChieldsRecursive(element, parentIdStr, bindingData, protocolElements, cacheElements, bindingDatas, bindingParents, cacheBindingDatas);
                                     }
                                 }
                             }
@@ -731,7 +731,7 @@ namespace LansaLin.Core.Cache
             // Level-1 intermediate nodes are removed only after all child links are resolved,
             // because the loops above look them up as parents. Removing them keeps them out of the
             // clarification queries that use this set.
-            foreach (var val in nessedParents)
+            foreach (var val in nestedParents)
                 noParametricLibIdsStr.Remove(val);
 
             _logger.LogInformation("Success: Потомки событий для не параметрических событий получены успешно");
@@ -828,9 +828,8 @@ namespace LansaLin.Core.Cache
             }
 
             var units = new HashSet<ulong>();
-            var units0 = new Dictionary<string, List<Key2S<string>>>();
+            var eventUnitNames = new Dictionary<string, List<Key2S<string>>>();
             var dictParametric = new Dictionary<ulong, List<string>>();
-            var eventUnits = new Dictionary<string, List<ulong>>();
 
             // Index i relies on the value list being returned in the same order as
             // parametricLibids. That list is a snapshot of a HashSet, so its order is fixed only
@@ -839,7 +838,7 @@ namespace LansaLin.Core.Cache
             {
                 var record = parametricValue[i];
 
-                var protocol = parametricLibids[i].ToString();
+                var eventId = parametricLibids[i].ToString();
 
                 if (record == null || record.Count == 0)
                     continue;
@@ -853,9 +852,9 @@ namespace LansaLin.Core.Cache
                     switch (row.Field)
                     {
                         case "norm":
-                            if (row.Lib1 != null && (int)row.Lib1 == 56) unitId = row.Id1; break;
+                            if (row.Lib1 != null && row.Lib1 == 56) unitId = row.Id1; break;
                         case "scale":
-                            if (row.Lib1 != null && (int)row.Lib1 == 56) unitId = row.Id1; break;
+                            if (row.Lib1 != null && row.Lib1 == 56) unitId = row.Id1; break;
                     }
                 }
 
@@ -866,14 +865,10 @@ namespace LansaLin.Core.Cache
                     var unitLongId = Converters.GetLongID(56, unitId.Value);
                     units.Add(unitLongId);
 
-                    // Add cannot collide here because the source list comes from a HashSet and
-                    // each event appears once.
-                    eventUnits.Add(protocol, new List<ulong>() { unitLongId });
+                    if (!dictParametric.TryGetValue(unitLongId, out var unitEvents))
+                        dictParametric.Add(unitLongId, unitEvents = new List<string>());
 
-                    if (!dictParametric.TryGetValue(unitLongId, out var unitProtocols))
-                        dictParametric.Add(unitLongId, unitProtocols = new List<string>());
-
-                    unitProtocols.Add(protocol);
+                    unitEvents.Add(eventId);
                 }
             }
 
@@ -904,9 +899,9 @@ namespace LansaLin.Core.Cache
 
                             foreach (var id in ids)
                             {
-                                if (!units0.TryGetValue(id, out var list)) units0.Add(id, list = new List<Key2S<string>>());
+                                if (!eventUnitNames.TryGetValue(id, out var list)) eventUnitNames.Add(id, list = new List<Key2S<string>>());
 
-                                // units0 maps an event id to its pairs of unit id and short name.
+                                // eventUnitNames maps an event id to its pairs of unit id and short name.
                                 // For example, unit 12 with short name "mg" under event "900" is
                                 // stored as "900" → ("12", "mg").
                                 list.Add(new Key2S<string>(unitId.ToString(), names.Text));
@@ -934,13 +929,11 @@ namespace LansaLin.Core.Cache
 
                     // Units are resolved in order: the event's own units first, then the units of
                     // the base concept from parametricMap, then the default unit set.
-                    if (!units0.TryGetValue(item, out var names))
+                    if (!eventUnitNames.TryGetValue(item, out var names))
                     {
                         // An empty branch below means that the names found through the base
                         // concept fall through to the shared loop.
-                        string excel = null;
-
-                        if (parametricMap.TryGetValue(item, out excel) && units0.TryGetValue(excel, out names))
+                        if (parametricMap.TryGetValue(item, out var baseConceptId) && eventUnitNames.TryGetValue(baseConceptId, out names))
                         {
 
                         }
