@@ -35,7 +35,6 @@ namespace LansaLin.Core.Cache
             }
             lock (locker)
             {
-                container = null;
                 container = createdContainer;
             }
             return true;

@@ -23,7 +23,7 @@ namespace LansaLin.Core.Cache
                     _logger.LogError(message);
                 }
             };
-            var t = Task.Run(TimeTimer);
+            Task.Run(TimeTimer);
         }
         public CacheUpdater(ILogger<CacheUpdater> logger, int updateIterationTimeMinutes, ICacheManager cacheManager)
         {
@@ -36,7 +36,7 @@ namespace LansaLin.Core.Cache
                     _logger.LogError(message);
                 }
             };
-            var t = Task.Run(IterationTimer);
+            Task.Run(IterationTimer);
         }
 
         private async Task IterationTimer()
@@ -46,10 +46,10 @@ namespace LansaLin.Core.Cache
             while (true)
             {
                 await Task.Delay(toDelay);
-                DateTime dt1 = DateTime.Now;
+                DateTime updateStart = DateTime.Now;
                 Console.WriteLine("Запуск автоматического обновления");
                 await Task.WhenAll(Task.Run(updateAction));
-                long dif = DateTime.Now.Ticks - dt1.Ticks;
+                long dif = DateTime.Now.Ticks - updateStart.Ticks;
                 // Subtracts the rebuild duration so runs start on a fixed period; a rebuild longer
                 // than the period makes the next run start at once.
                 toDelay = updateIterationTimeMinutes.Value * 1000 * 60 - ToMilisecond(dif);
@@ -64,8 +64,8 @@ namespace LansaLin.Core.Cache
             DateTime dtNow = DateTime.Now;
             // Today's date at the configured time of day; only hour, minute and second of
             // updateTime are used.
-            DateTime dt1 = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, updateTime.Value.Hour, updateTime.Value.Minute, updateTime.Value.Second);
-            long dif = dt1.Ticks - dtNow.Ticks;
+            DateTime todayUpdateTime = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, updateTime.Value.Hour, updateTime.Value.Minute, updateTime.Value.Second);
+            long dif = todayUpdateTime.Ticks - dtNow.Ticks;
             if (dif < 0)
             {
                 // Time already passed today; wait until the same time tomorrow, e.g. 30 minutes
@@ -85,8 +85,8 @@ namespace LansaLin.Core.Cache
                 Console.WriteLine("Запуск автоматического обновления");
                 await Task.WhenAll(Task.Run(updateAction));
                 dtNow = DateTime.Now;
-                dt1 = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, updateTime.Value.Hour, updateTime.Value.Minute, updateTime.Value.Second);
-                dif = dt1.Ticks - dtNow.Ticks;
+                todayUpdateTime = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, updateTime.Value.Hour, updateTime.Value.Minute, updateTime.Value.Second);
+                dif = todayUpdateTime.Ticks - dtNow.Ticks;
                 if (dif < 0)
                 {
                     toDelay = (24 * 3600 * 1000) - ToMilisecond(-dif);
