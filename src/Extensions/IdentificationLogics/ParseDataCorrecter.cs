@@ -99,7 +99,7 @@ namespace LansaLin.Core.Extensions.IdentificationLogics
 
                     // This starts as null: an object inside the text is kept unshifted, and one whose
                     // span runs past the text is skipped when no shift is found.
-                    int? local_FillStartValue = null;
+                    int? startShift = null;
                     // When the object's span runs past the text, a shift is estimated by finding
                     // another object's value, with its last two characters trimmed, in the text.
                     if (meaningObject.OriginTextIndex + meaningObject.OriginTextLength - 1 >= str.Length)
@@ -112,47 +112,47 @@ namespace LansaLin.Core.Extensions.IdentificationLogics
                                 // a trimmed fragment stays meaningful.
                                 if (string.IsNullOrWhiteSpace(MO.Val) || MO.Val.Length < 5) continue;
 
-                                var linx = -1;
-                                if ((linx = lowerStr.IndexOf(MO.Val.ToLower().Substring(0, MO.Val.Length - 2))) < 0) continue;
+                                var valueIndex = -1;
+                                if ((valueIndex = lowerStr.IndexOf(MO.Val.ToLower().Substring(0, MO.Val.Length - 2))) < 0) continue;
 
-                                var delrta = MO.OriginTextIndex - linx;
+                                var delta = MO.OriginTextIndex - valueIndex;
                                 // A zero shift, or one that still leaves the span outside the
                                 // text, is not used.
-                                if (delrta == 0 || meaningObject.OriginTextIndex - delrta + meaningObject.OriginTextLength - 1 >= str.Length) continue;
+                                if (delta == 0 || meaningObject.OriginTextIndex - delta + meaningObject.OriginTextLength - 1 >= str.Length) continue;
 
-                                local_FillStartValue = delrta;
+                                startShift = delta;
                                 break;
                             }
 
-                            if (local_FillStartValue.HasValue)
+                            if (startShift.HasValue)
                                 break;
                         }
 
-                        if (!local_FillStartValue.HasValue) continue;
+                        if (!startShift.HasValue) continue;
                     }
 
-                    int localIndex = meaningObject.OriginTextIndex - (local_FillStartValue.HasValue ? local_FillStartValue.Value : 0);
+                    int localIndex = meaningObject.OriginTextIndex - (startShift.HasValue ? startShift.Value : 0);
                     int localLength = meaningObject.OriginTextLength;
 
                     try
                     {
-                        var bList = false;
+                        var breakList = false;
                         // An object far from the last finding starts a finding of its own, so it
                         // gets its own data and leaves the earlier finding's data as it is.
                         var lastDO = findedResultForPScenario.LastOrDefault();
                         if (lastDO != null && localIndex > lastDO.End && Regex.Matches(str.Substring(lastDO.End, localIndex - lastDO.End), @"\s+\S+").Count >= 2)
                             paramData = null;
 
-                        if (!FillParamData(meaningObject, previosDO, ref paramData, ref lastDeny, ref bList)) continue;
+                        if (!FillParamData(meaningObject, previosDO, ref paramData, ref lastDeny, ref breakList)) continue;
 
                         // A Deny pattern stops the rest of this scenario's objects from being
                         // processed.
-                        if (bList) break;
+                        if (breakList) break;
 
                         ulong? main = null, localization = null, refUnitId1 = null, refUnitId2 = null;
                         string mainName = null, localizationName = null, unitName1 = null, unitName2 = null;
                         string refValue1 = null, refValue2 = null;
-                        int? local_IndexMO = null;
+                        int? lastMemberIndex = null;
 
                         // Level 13 is a group. Its members are merged, and the span is stretched
                         // to the last member, going down at most two levels.
@@ -161,32 +161,32 @@ namespace LansaLin.Core.Extensions.IdentificationLogics
                             if (meaningObject.GroupPatternIndexs == null || meaningObject.GroupPatternIndexs.Count == 0) continue;
 
                             int localEndIndex = localIndex + localLength - 1;
-                            UMKBCoreAPI.Models.Api.Responses.Shared.MeaningObject local_MO = null;
+                            UMKBCoreAPI.Models.Api.Responses.Shared.MeaningObject member = null;
 
-                            foreach (var item2 in meaningObject.GroupPatternIndexs)
+                            foreach (var memberIndex in meaningObject.GroupPatternIndexs)
                             {
-                                local_MO = pScenario.MeaningObject[item2];
-                                local_IndexMO = item2;
-                                FillParamData(local_MO, ref main, ref mainName, ref localization, ref localizationName, ref refUnitId1, ref unitName1, ref refValue1, ref refUnitId2, ref unitName2, ref refValue2);
+                                member = pScenario.MeaningObject[memberIndex];
+                                lastMemberIndex = memberIndex;
+                                FillParamData(member, ref main, ref mainName, ref localization, ref localizationName, ref refUnitId1, ref unitName1, ref refValue1, ref refUnitId2, ref unitName2, ref refValue2);
                             }
 
-                            if (local_MO.Level == 13)
+                            if (member.Level == 13)
                             {
-                                if (local_MO.GroupPatternIndexs == null || local_MO.GroupPatternIndexs.Count == 0) continue;
+                                if (member.GroupPatternIndexs == null || member.GroupPatternIndexs.Count == 0) continue;
 
-                                UMKBCoreAPI.Models.Api.Responses.Shared.MeaningObject local_MO2 = null;
-                                foreach (var item2 in local_MO.GroupPatternIndexs)
+                                UMKBCoreAPI.Models.Api.Responses.Shared.MeaningObject nestedMember = null;
+                                foreach (var memberIndex in member.GroupPatternIndexs)
                                 {
-                                    local_MO2 = pScenario.MeaningObject[item2];
-                                    local_IndexMO = item2;
-                                    FillParamData(local_MO2, ref main, ref mainName, ref localization, ref localizationName, ref refUnitId1, ref unitName1, ref refValue1, ref refUnitId2, ref unitName2, ref refValue2);
+                                    nestedMember = pScenario.MeaningObject[memberIndex];
+                                    lastMemberIndex = memberIndex;
+                                    FillParamData(nestedMember, ref main, ref mainName, ref localization, ref localizationName, ref refUnitId1, ref unitName1, ref refValue1, ref refUnitId2, ref unitName2, ref refValue2);
                                 }
 
-                                localEndIndex = local_MO2.OriginTextIndex + local_MO2.OriginTextLength - 1;
+                                localEndIndex = nestedMember.OriginTextIndex + nestedMember.OriginTextLength - 1;
 
                             }
                             else
-                                localEndIndex = local_MO.OriginTextIndex + local_MO.OriginTextLength - 1;
+                                localEndIndex = member.OriginTextIndex + member.OriginTextLength - 1;
 
                             // Example: localIndex 10 and group end 24 give a length of 15.
                             localLength = (localEndIndex - localIndex) + 1;
@@ -208,8 +208,8 @@ namespace LansaLin.Core.Extensions.IdentificationLogics
                                         findedResultForPScenario.Remove(finDO);
                                         // Jumping moi to the last group member stops those members
                                         // from being processed again on their own.
-                                        if (local_IndexMO.HasValue)
-                                            moi = local_IndexMO.Value;
+                                        if (lastMemberIndex.HasValue)
+                                            moi = lastMemberIndex.Value;
                                         break;
                                     }
                                     else
@@ -224,34 +224,34 @@ namespace LansaLin.Core.Extensions.IdentificationLogics
                                         FillGroupData(previosDO, finDO, ref paramData, main, mainName, localization, localizationName, refUnitId1, unitName1, refValue1, refUnitId2, unitName2, refValue2, ref localIndex, ref localLength);
 
                                         findedResultForPScenario.Remove(finDO);
-                                        if (local_IndexMO.HasValue)
-                                            moi = local_IndexMO.Value;
+                                        if (lastMemberIndex.HasValue)
+                                            moi = lastMemberIndex.Value;
                                         break;
                                     }
                                     else if (paramData == null)
                                     {
                                         previosDO.Remove(finDO);
-                                        if (local_IndexMO.HasValue)
-                                            moi = local_IndexMO.Value;
+                                        if (lastMemberIndex.HasValue)
+                                            moi = lastMemberIndex.Value;
                                     }
                                 }
                             }
                         }
-                        else if (local_IndexMO.HasValue)
+                        else if (lastMemberIndex.HasValue)
                         {
                             // A group that is the scenario's first finding keeps its members'
                             // values; its span stays as it is.
                             FillGroupData(previosDO, new DataObject() { Start = localIndex }, ref paramData, main, mainName, localization, localizationName, refUnitId1, unitName1, refValue1, refUnitId2, unitName2, refValue2, ref localIndex, ref localLength);
-                            moi = local_IndexMO.Value;
+                            moi = lastMemberIndex.Value;
                         }
 
                         if (skipDataObjectCreation)
                             continue;
 
-                        string str1 = str.Substring(localIndex, localLength);
+                        string spanText = str.Substring(localIndex, localLength);
                         // Text containing the negation " не " clears this scenario's findings, so
                         // negated findings are not reported.
-                        if (!string.IsNullOrWhiteSpace(str1) && str1.ToLower().IndexOf(" не ") >= 0)
+                        if (!string.IsNullOrWhiteSpace(spanText) && spanText.ToLower().IndexOf(" не ") >= 0)
                         {
                             previosDO.Clear();
                             break;
@@ -261,7 +261,7 @@ namespace LansaLin.Core.Extensions.IdentificationLogics
                         {
                             Start = localIndex,
                             End = localIndex + localLength - 1,
-                            Name = str1,
+                            Name = spanText,
                             ParamData = paramData
                         });
                         findedResultForPScenario.Add(previosDO[previosDO.Count - 1]);
@@ -450,7 +450,7 @@ namespace LansaLin.Core.Extensions.IdentificationLogics
                                                  , List<DataObject> findedResultForPScenario
                                                  , ref ParamData ParamData
                                                  , ref bool lastDeny
-                                                 , ref bool breackList)
+                                                 , ref bool breakList)
         {
             switch (meaningObject.Pattern)
             {
@@ -461,7 +461,7 @@ namespace LansaLin.Core.Extensions.IdentificationLogics
                         // Deny discards the findings collected so far for this scenario.
                         findedResultForPScenario.Clear();
 
-                        breackList = true;
+                        breakList = true;
                         return true;
                     }
                 case "SymptomBasis":
