@@ -88,8 +88,8 @@ namespace LansaLin.Core.Common
           continue;
         }
 
-        Protocol protocol2 = GetEpisodeByHeader(dataContainer, iterHeaderIndex);
-        record.Protocols.Add(protocol2);
+        Protocol headerProtocol = GetEpisodeByHeader(dataContainer, iterHeaderIndex);
+        record.Protocols.Add(headerProtocol);
       }
       return true;
     }

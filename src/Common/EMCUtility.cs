@@ -67,9 +67,9 @@ namespace LansaLin.Core.Common
       if (!ulong.TryParse(element.EndId, out ulong libID))
         return false;
 
-      ObjectConcept reference_doctorID = default;
-      ObjectConcept reference_departmentID = default;
-      ObjectConcept reference_clinicID = default;
+      ObjectConcept elementDoctor = default;
+      ObjectConcept elementDepartment = default;
+      ObjectConcept elementClinic = default;
       
       UMKBCoreAPI.Common.Converters.GetPairID(element.PatientId, out ushort _, out uint patientID);
       ObjectConcept patientIdInfo = new()
@@ -81,46 +81,46 @@ namespace LansaLin.Core.Common
       {
         // If GetPairID gives zero, a positive raw id is used as-is. For example, DoctorId 42 that
         // yields 0 becomes Id 42. The same rule is used for department and clinic below.
-        UMKBCoreAPI.Common.Converters.GetPairID(element.DoctorId.Value, out var _, out uint _reference_doctorID);
-        if (_reference_doctorID == 0)
+        UMKBCoreAPI.Common.Converters.GetPairID(element.DoctorId.Value, out var _, out uint doctorId);
+        if (doctorId == 0)
         {
           if(element.DoctorId.Value > 0)
-            _reference_doctorID = (uint)element.DoctorId.Value;
+            doctorId = (uint)element.DoctorId.Value;
         }
 
-        reference_doctorID = new()
+        elementDoctor = new()
         {
-          Id = _reference_doctorID,
+          Id = doctorId,
         };
       }
 
       if (element.DepartmentId is not null)
       {
-        UMKBCoreAPI.Common.Converters.GetPairID(element.DepartmentId.Value, out var _, out uint _reference_departmentID);
-        if (_reference_departmentID == 0)
+        UMKBCoreAPI.Common.Converters.GetPairID(element.DepartmentId.Value, out var _, out uint departmentId);
+        if (departmentId == 0)
         {
           if (element.DepartmentId.Value > 0)
-            _reference_departmentID = (uint)element.DepartmentId.Value;
+            departmentId = (uint)element.DepartmentId.Value;
         }
 
-        reference_departmentID = new()
+        elementDepartment = new()
         {
-          Id = _reference_departmentID,
+          Id = departmentId,
         };
       }
 
       if (element.ClinicId is not null)
       {
-        UMKBCoreAPI.Common.Converters.GetPairID(element.ClinicId.Value, out var _, out uint _reference_clinicID);
-        if (_reference_clinicID == 0)
+        UMKBCoreAPI.Common.Converters.GetPairID(element.ClinicId.Value, out var _, out uint clinicId);
+        if (clinicId == 0)
         {
           if (element.ClinicId.Value > 0)
-            _reference_clinicID = (uint)element.ClinicId.Value;
+            clinicId = (uint)element.ClinicId.Value;
         }
 
-        reference_clinicID = new()
+        elementClinic = new()
         {
-          Id = _reference_clinicID,
+          Id = clinicId,
         };
       }
 
@@ -130,9 +130,9 @@ namespace LansaLin.Core.Common
         LibId = libID,
         Events = new(),
         Date = element.CreationTime,
-        Author = reference_doctorID,
-        Department = reference_departmentID,
-        Clinic = reference_clinicID,
+        Author = elementDoctor,
+        Department = elementDepartment,
+        Clinic = elementClinic,
         Status = recordStatus,
         SatelliteData = (ProtocolContainerAdapter)element.ProtocolSatelliteData,
         PatientId = patientIdInfo,
@@ -143,12 +143,12 @@ namespace LansaLin.Core.Common
 
       // The ref values keep the first non-null value seen, so the first protocol processed decides
       // author, department, clinic and status.
-      if (reference_doctorID is not null && author is null)
-        author = reference_doctorID;
-      if (reference_departmentID is not null && department is null)
-        department = reference_departmentID;
-      if (reference_clinicID is not null && clinic is null)
-        clinic = reference_clinicID;
+      if (elementDoctor is not null && author is null)
+        author = elementDoctor;
+      if (elementDepartment is not null && department is null)
+        department = elementDepartment;
+      if (elementClinic is not null && clinic is null)
+        clinic = elementClinic;
       if (status is null)
         status = recordStatus;
 
@@ -208,7 +208,7 @@ namespace LansaLin.Core.Common
       result = default;
 
       eventDatas.TryGetValue(element.StartId, out EventData eventData);
-      clarificationDatas.TryGetValue(element.StartId, out ClarificationData parentClarificatonData);
+      clarificationDatas.TryGetValue(element.StartId, out ClarificationData parentClarificationData);
 
       if (!ulong.TryParse(element.EndId, out ulong libID))
         return false;
@@ -225,7 +225,7 @@ namespace LansaLin.Core.Common
 
       clarificationDatas.Add(element.Id, result);
 
-      if (eventData is null && parentClarificatonData is null)
+      if (eventData is null && parentClarificationData is null)
       {
         if (!mapClarificationsTo.TryGetValue(element.StartId, out var clarifications))
           mapClarificationsTo.Add(element.StartId, clarifications = new());
@@ -234,15 +234,15 @@ namespace LansaLin.Core.Common
         return true;
       }
 
-      if (parentClarificatonData is null)
+      if (parentClarificationData is null)
       {
         int clarificationId = eventData.Clarifications.Count == 0 ? 0 : eventData.Clarifications.Keys.Last() + 1;
         eventData.Clarifications.Add(clarificationId, result);
       }
       else
       {
-        int clarificationId = parentClarificatonData.Clarifications.Count == 0 ? 0 : parentClarificatonData.Clarifications.Keys.Last() + 1;
-        parentClarificatonData.Clarifications.Add(clarificationId, result);
+        int clarificationId = parentClarificationData.Clarifications.Count == 0 ? 0 : parentClarificationData.Clarifications.Keys.Last() + 1;
+        parentClarificationData.Clarifications.Add(clarificationId, result);
       }
       return true;
     }

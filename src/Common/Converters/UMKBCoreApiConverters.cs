@@ -56,7 +56,7 @@ namespace LansaLin.Core.Common.Converters
                     mapUint.Add(auth, strLibId);
                 }
 
-                // 2. Сплит на lib и auth
+                // Сплит на lib и auth
                 UMKBCoreAPI.Common.Converters.GetPairID(parseResult, out ushort lib, out auth);
 
                 // Ids whose decoded library differs from defaultLib are also treated as plain ids
