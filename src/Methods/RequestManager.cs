@@ -423,7 +423,6 @@ namespace LansaLin.Core.Methods
             // output is always the same length and order as the input, e.g. ["a","b","a"] gives
             // three entries, where the first and third share one answer list object.
             result = new List<List<SearchConcept>>(texts.Select(x => (List<SearchConcept>)null));
-            Dictionary<int, int> textsIndex = new Dictionary<int, int>();
             List<string> usedText = new List<string>(texts.Count);
 
             List<List<SearchConcept>> addedSearchConcept = new List<List<SearchConcept>>();
@@ -445,7 +444,6 @@ namespace LansaLin.Core.Methods
                     // once the batch is flushed. For example, with 5 texts already sent and 2
                     // queued, the new text lands at 5 + 1 = 6.
                     textIndx = usedText.Count + (searchingText.Count - 1);
-                    textsIndex.Add(i, textIndx);
                     searchingTextIndex.Add(i);
                 }
                 else
@@ -555,7 +553,6 @@ namespace LansaLin.Core.Methods
             // Same batching and reuse as the concept search. Each text maps to scenarios keyed by
             // ushort, as the service returns them.
             result = new List<Dictionary<ushort, ParsingScenario>>(texts.Select(x => (Dictionary<ushort, ParsingScenario>)null));
-            Dictionary<int, int> textsIndex = new Dictionary<int, int>();
             List<string> usedText = new List<string>(texts.Count);
 
             List<Dictionary<ushort, ParsingScenario>> addedSearchConcept = new List<Dictionary<ushort, ParsingScenario>>();
@@ -571,7 +568,6 @@ namespace LansaLin.Core.Methods
                 {
                     searchingText.Add(texts[i]);
                     textIndx = usedText.Count + (searchingText.Count - 1);
-                    textsIndex.Add(i, textIndx);
                     searchingTextIndex.Add(i);
                 }
                 else
@@ -686,7 +682,6 @@ namespace LansaLin.Core.Methods
             // node are dropped.
             result = new List<List<Plex>>(libIds.Select(x => (List<Plex>)null));
             names = new Dictionary<ulong, string>();
-            Dictionary<int, int> libIdsIndex = new Dictionary<int, int>();
             List<string> usedLibIds = new List<string>(libIds.Count);
 
             List<List<Plex>> addedLibIds = new List<List<Plex>>();
@@ -702,7 +697,6 @@ namespace LansaLin.Core.Methods
                 {
                     searchingLibIds.Add(libIds[i]);
                     textIndx = usedLibIds.Count + (searchingLibIds.Count - 1);
-                    libIdsIndex.Add(i, textIndx);
                     searchingLibIdsIndex.Add(i);
                 }
                 else
@@ -721,15 +715,15 @@ namespace LansaLin.Core.Methods
                     requestGetSemantic.SelectLevelB = selectLevelB;
                     requestGetSemantic.InvisibleLevelB = invisibleLevelB;
 
-                    var responseGrath = _umkbApiInterface.Umkb.GetSemantic(requestGetSemantic);
+                    var responseGraph = _umkbApiInterface.Umkb.GetSemantic(requestGetSemantic);
 
-                    if (responseGrath.Alert is null)
+                    if (responseGraph.Alert is null)
                     {
                         Console.WriteLine("При попытке получения графов был возвращен пустой Alert!");
                         return false;
                     }
 
-                    if (responseGrath.Alert.Code != "200" && responseGrath.Alert.Level != "success")
+                    if (responseGraph.Alert.Code != "200" && responseGraph.Alert.Level != "success")
                     {
                         Console.WriteLine("Не удачный запрос при попытке получения графов!");
                         return false;
@@ -739,20 +733,20 @@ namespace LansaLin.Core.Methods
                     // therefore gives an empty result.
                     var responseGraphs = new List<List<Plex>>(searchingLibIds.Select(x => new List<Plex>()));
 
-                    foreach (var indx in responseGrath.Graph) 
+                    foreach (var plex in responseGraph.Graph) 
                     { 
                         int indxL = -1;
 
                         // Every copy of an id queued twice in one batch gets the edge.
-                        while ((indxL = searchingLibIds.IndexOf(indx.IdA.ToString(), indxL + 1)) >= 0)
+                        while ((indxL = searchingLibIds.IndexOf(plex.IdA.ToString(), indxL + 1)) >= 0)
                         {
-                            responseGraphs[indxL].Add(indx);
+                            responseGraphs[indxL].Add(plex);
                         }
                     }
 
                     // Names from all batches are merged. The first non-blank name for a key is
                     // kept, and a blank one is replaced by a later non-blank one.
-                    foreach (var item in responseGrath.Names)
+                    foreach (var item in responseGraph.Names)
                     {
                         if (!names.TryGetValue(item.Key, out string value) )
                         { 
@@ -795,7 +789,6 @@ namespace LansaLin.Core.Methods
             // of edges reachable from its direct edges.
             result = new List<List<Plex>>(libIds.Select(x => (List<Plex>)null));
 
-            Dictionary<int, int> libIdsIndex = new Dictionary<int, int>();
             List<string> usedLibIds = new List<string>(libIds.Count);
 
             List<List<Plex>> addedLibIds = new List<List<Plex>>();
@@ -811,7 +804,6 @@ namespace LansaLin.Core.Methods
                 {
                     searchingLibIds.Add(libIds[i]);
                     textIndx = usedLibIds.Count + (searchingLibIds.Count - 1);
-                    libIdsIndex.Add(i, textIndx);
                     searchingLibIdsIndex.Add(i);
                 }
                 else
@@ -829,15 +821,15 @@ namespace LansaLin.Core.Methods
                     requestGetSemantic.Route = 2;
                     requestGetSemantic.Deep = 8;
 
-                    var responseGrath = _umkbApiInterface.Umkb.GetSemantic(requestGetSemantic);
+                    var responseGraph = _umkbApiInterface.Umkb.GetSemantic(requestGetSemantic);
 
-                    if (responseGrath.Alert is null)
+                    if (responseGraph.Alert is null)
                     {
                         Console.WriteLine("При попытке получения графов был возвращен пустой Alert!");
                         return false;
                     }
 
-                    if (responseGrath.Alert.Code != "200" && responseGrath.Alert.Level != "success")
+                    if (responseGraph.Alert.Code != "200" && responseGraph.Alert.Level != "success")
                     {
                         Console.WriteLine("Не удачный запрос при попытке получения графов!");
                         return false;
@@ -846,25 +838,25 @@ namespace LansaLin.Core.Methods
                     Dictionary<ulong, List<Plex>> parenPlexsToChields = new Dictionary<ulong, List<Plex>>(); 
                     var responseGraphs = new List<List<Plex>>(searchingLibIds.Select(x => new List<Plex>()));
 
-                    foreach (var indx in responseGrath.Graph)
+                    foreach (var plex in responseGraph.Graph)
                     {
                         // Edges of Type 1 are skipped both for the adjacency map and for the
                         // direct lists.
-                        if (indx.Type == 1)
+                        if (plex.Type == 1)
                             continue;
 
-                        if (!parenPlexsToChields.TryGetValue(indx.IdA, out var indxsC))
+                        if (!parenPlexsToChields.TryGetValue(plex.IdA, out var childPlexes))
                         {
-                            parenPlexsToChields.Add(indx.IdA, indxsC = new List<Plex>());
+                            parenPlexsToChields.Add(plex.IdA, childPlexes = new List<Plex>());
                         }
-                        indxsC.Add(indx);
+                        childPlexes.Add(plex);
 
 
                         int indxL = -1;
 
-                        while ((indxL = searchingLibIds.IndexOf(indx.IdA.ToString(), indxL + 1)) >= 0)
+                        while ((indxL = searchingLibIds.IndexOf(plex.IdA.ToString(), indxL + 1)) >= 0)
                         {
-                            responseGraphs[indxL].Add(indx);
+                            responseGraphs[indxL].Add(plex);
                         }
                     }
 
@@ -915,18 +907,18 @@ namespace LansaLin.Core.Methods
         /// </summary>
         private static void FillParents(ulong lastChield, Dictionary<ulong, List<Plex>> chieldParenst, List<Plex> allPlexs, HashSet<ulong> addedParents)
         {
-            if (!chieldParenst.TryGetValue(lastChield, out var indxsC))
+            if (!chieldParenst.TryGetValue(lastChield, out var childPlexes))
             {
                 return;
             }
 
-            foreach (var subKey in indxsC)
+            foreach (var childPlex in childPlexes)
             {
-                if (!addedParents.Contains(subKey.IdB))
+                if (!addedParents.Contains(childPlex.IdB))
                 {
-                    allPlexs.Add(subKey);
-                    addedParents.Add(subKey.IdB);
-                    FillParents(subKey.IdB, chieldParenst, allPlexs, addedParents);
+                    allPlexs.Add(childPlex);
+                    addedParents.Add(childPlex.IdB);
+                    FillParents(childPlex.IdB, chieldParenst, allPlexs, addedParents);
                 }
             }
         }
@@ -951,7 +943,6 @@ namespace LansaLin.Core.Methods
             names = new Dictionary<ulong, string>();
             result = new List<List<Plex>>(libIds.Select(x => (List<Plex>)null));
 
-            Dictionary<int, int> libIdsIndex = new Dictionary<int, int>();
             List<string> usedLibIds = new List<string>(libIds.Count);
 
             List<List<Plex>> addedLibIds = new List<List<Plex>>();
@@ -967,7 +958,6 @@ namespace LansaLin.Core.Methods
                 {
                     searchingLibIds.Add(libIds[i]);
                     textIndx = usedLibIds.Count + (searchingLibIds.Count - 1);
-                    libIdsIndex.Add(i, textIndx);
                     searchingLibIdsIndex.Add(i);
                 }
                 else
@@ -988,15 +978,15 @@ namespace LansaLin.Core.Methods
                     requestGetSemantic.IgnoreLongIDB = IgnoreLongIDB;
                     requestGetSemantic.SelectLevelB = selectLevelB;
 
-                    var responseGrath = _umkbApiInterface.Umkb.GetSemantic(requestGetSemantic);
+                    var responseGraph = _umkbApiInterface.Umkb.GetSemantic(requestGetSemantic);
 
-                    if (responseGrath.Alert is null)
+                    if (responseGraph.Alert is null)
                     {
                         Console.WriteLine("При попытке получения графов был возвращен пустой Alert!");
                         return false;
                     }
 
-                    if (responseGrath.Alert.Code != "200" && responseGrath.Alert.Level != "success")
+                    if (responseGraph.Alert.Code != "200" && responseGraph.Alert.Level != "success")
                     {
                         Console.WriteLine("Не удачный запрос при попытке получения графов!");
                         return false;
@@ -1005,26 +995,26 @@ namespace LansaLin.Core.Methods
                     Dictionary<ulong, List<Plex>> parenPlexsToChields = new Dictionary<ulong, List<Plex>>();
                     var responseGraphs = new List<List<Plex>>(searchingLibIds.Select(x => new List<Plex>()));
 
-                    foreach (var indx in responseGrath.Graph)
+                    foreach (var plex in responseGraph.Graph)
                     {
-                        if (indx.Type == 1)
+                        if (plex.Type == 1)
                             continue;
 
-                        if (!parenPlexsToChields.TryGetValue(indx.IdA, out var indxsC))
+                        if (!parenPlexsToChields.TryGetValue(plex.IdA, out var childPlexes))
                         {
-                            parenPlexsToChields.Add(indx.IdA, indxsC = new List<Plex>());
+                            parenPlexsToChields.Add(plex.IdA, childPlexes = new List<Plex>());
                         }
-                        indxsC.Add(indx);
+                        childPlexes.Add(plex);
 
                         int indxL = -1;
 
-                        while ((indxL = searchingLibIds.IndexOf(indx.IdA.ToString(), indxL + 1)) >= 0)
+                        while ((indxL = searchingLibIds.IndexOf(plex.IdA.ToString(), indxL + 1)) >= 0)
                         {
-                            responseGraphs[indxL].Add(indx);
+                            responseGraphs[indxL].Add(plex);
                         }
                     }
 
-                    foreach (var item in responseGrath.Names)
+                    foreach (var item in responseGraph.Names)
                     {
                         if (!names.TryGetValue(item.Key, out string value))
                         {
@@ -1109,7 +1099,7 @@ namespace LansaLin.Core.Methods
         {
             result = new List<List<VirtualPlex>>();
 
-            ResponseGenerateSemanticList responseGrath = _umkbCustom.GenerateSemanticByText(new Models.UMKBCoreApiShared.Requests.RequestGenerateSemanticByText
+            ResponseGenerateSemanticList responseGraph = _umkbCustom.GenerateSemanticByText(new Models.UMKBCoreApiShared.Requests.RequestGenerateSemanticByText
 
             {
                 Text = text,
@@ -1119,19 +1109,19 @@ namespace LansaLin.Core.Methods
                 SearchConceptsType = SearchConceptsType.Default
             });
             
-            if (responseGrath.Alert is null)
+            if (responseGraph.Alert is null)
             {
                 Console.WriteLine("При попытке получения графов был возвращен пустой Alert!");
                 return false;
             }
 
-            if (responseGrath.Alert.Code != "200" && responseGrath.Alert.Level != "success")
+            if (responseGraph.Alert.Code != "200" && responseGraph.Alert.Level != "success")
             {
                 Console.WriteLine("Не удачный запрос при попытке получения графов!");
                 return false;
             }
 
-            result = responseGrath.PlexLists;
+            result = responseGraph.PlexLists;
 
             return true;
         }
@@ -1146,26 +1136,26 @@ namespace LansaLin.Core.Methods
         {
             result = new Dictionary<ushort, List<FieldsVarchar>>();
 
-            var responseGraphs = _umkbApiInterface.Umkb.GetVarcharWhere(
+            var response = _umkbApiInterface.Umkb.GetVarcharWhere(
                 new RequestGetVarcharWhere
                 {
                     Request = requestDatas,
                 });
 
 
-            if (responseGraphs.Alert is null)
+            if (response.Alert is null)
             {
                 Console.WriteLine("При попытке получения varchar был возвращен пустой Alert!");
                 return false;
             }
 
-            if (responseGraphs.Alert.Code != "200" && responseGraphs.Alert.Level != "success")
+            if (response.Alert.Code != "200" && response.Alert.Level != "success")
             {
                 Console.WriteLine("Не удачный запрос при попытке получения varchars!");
                 return false;
             }
 
-            result = responseGraphs.Result;
+            result = response.Result;
 
             return true;
         }
@@ -1183,7 +1173,7 @@ namespace LansaLin.Core.Methods
             // the entries come from the caller.
             result = null;
 
-            var responseGraphs = _umkbApiInterface.Umkb.Modeling(
+            var response = _umkbApiInterface.Umkb.Modeling(
                 new RequestModeling
                 {
                     Action = "add",
@@ -1196,19 +1186,19 @@ namespace LansaLin.Core.Methods
                 });
 
 
-            if (responseGraphs.Alert is null)
+            if (response.Alert is null)
             {
                 Console.WriteLine("При попытке получения varchar был возвращен пустой Alert!");
                 return false;
             }
 
-            if (responseGraphs.Alert.Code != "200" && responseGraphs.Alert.Level != "success")
+            if (response.Alert.Code != "200" && response.Alert.Level != "success")
             {
                 Console.WriteLine("Не удачный запрос при попытке получения varchars!");
                 return false;
             }
 
-            result = responseGraphs.Result;
+            result = response.Result;
 
             return true;
         }
@@ -1225,13 +1215,13 @@ namespace LansaLin.Core.Methods
             userId = 0;
             alert = null;
 
-            var responseGraphs = _umkbApiInterface.User.GetUserInfoByEmail(
+            var response = _umkbApiInterface.User.GetUserInfoByEmail(
                 new RequestGetUserInfoByEmail
                 {
                     Email = email
                 });
 
-            if (responseGraphs.Alert is null)
+            if (response.Alert is null)
             {
                 Console.WriteLine("При попытке получения varchar был возвращен пустой Alert!");
                 return false;
@@ -1239,21 +1229,21 @@ namespace LansaLin.Core.Methods
 
             // Code "204" is handled as not found. It returns false with the alert and without
             // logging, before the general failure check.
-            if(responseGraphs.Alert.Code == "204")
+            if(response.Alert.Code == "204")
             {
-                alert = responseGraphs.Alert;
+                alert = response.Alert;
                 return false;
             }
 
-            if (responseGraphs.Alert.Code != "200" && responseGraphs.Alert.Level != "success")
+            if (response.Alert.Code != "200" && response.Alert.Level != "success")
             {
                 Console.WriteLine("Не удачный запрос при попытке поиска пользователя!");
-                alert = responseGraphs.Alert;
+                alert = response.Alert;
                 return false;
             }
 
             // userId stays 0 on every false return.
-            userId = responseGraphs.UserId;
+            userId = response.UserId;
 
             return true;
         }
@@ -1269,7 +1259,7 @@ namespace LansaLin.Core.Methods
         {
             result = null;
 
-            var responseGraphs = _umkbApiInterface.Umkb.GetValue(
+            var response = _umkbApiInterface.Umkb.GetValue(
                 new RequestKeyLibIds
                 {
                     LongIds = libIds,
@@ -1277,19 +1267,19 @@ namespace LansaLin.Core.Methods
                 });
 
 
-            if (responseGraphs.Alert is null)
+            if (response.Alert is null)
             {
                 Console.WriteLine("При попытке получения varchar был возвращен пустой Alert!");
                 return false;
             }
 
-            if (responseGraphs.Alert.Code != "200" && responseGraphs.Alert.Level != "success")
+            if (response.Alert.Code != "200" && response.Alert.Level != "success")
             {
                 Console.WriteLine("Не удачный запрос при попытке получения varchars!");
                 return false;
             }
 
-            result = responseGraphs.Result;
+            result = response.Result;
 
             return true;
         }
