@@ -72,7 +72,7 @@ namespace LansaLin.Core.Methods
 
                         // On success the element is fully handled, so the loop moves on. The break
                         // only leaves the switch.
-                        if (EMCUtility.TryToProtocolData(item, protocolDatas, ref status, ref author, ref clinic, ref department, out ProtocolDataExtended protocol))
+                        if (EMCUtility.TryToProtocolData(item, protocolDatas, ref status, ref author, ref clinic, ref department, out _))
                         {
                             continue;
                         }
@@ -80,13 +80,13 @@ namespace LansaLin.Core.Methods
 
                     case ElementType.Event:
 
-                        if (EMCUtility.TryToEventData(item, protocolDatas, eventsByKeys, eventsByHeaders, out EventData evnt))
+                        if (EMCUtility.TryToEventData(item, protocolDatas, eventsByKeys, eventsByHeaders, out _))
                         {
                             continue;
                         }
                         break;
                     case ElementType.Clarification:
-                        if (EMCUtility.TryToClarificationData(item, eventsByKeys, clarificationsByKeys, clarificationsByParentKeys, out ClarificationData clarification))
+                        if (EMCUtility.TryToClarificationData(item, eventsByKeys, clarificationsByKeys, clarificationsByParentKeys, out _))
                         {
                             continue;
                         }
@@ -593,7 +593,7 @@ namespace LansaLin.Core.Methods
                 if (authorId != null)
                     auId = Converters.GetLongID(120, authorId.Value);
 
-                EMCElement protocolEMC = item.Value.ToEMCElement(recordHeaderId, status, pId, creationTime, clId, depId, auId, out string protocolGroupId, out List<EMCElement> localEMCElements);
+                EMCElement protocolEMC = item.Value.ToEMCElement(recordHeaderId, status, pId, creationTime, clId, depId, auId, out _, out List<EMCElement> localEMCElements);
                 emcElements.AddRange(localEMCElements);
                 protocolEMCElementMap.Add(item.Key, protocolEMC);
             }
@@ -634,7 +634,7 @@ namespace LansaLin.Core.Methods
             protocolEMCElementMap = null;
             EMCElements = null;
 
-            var protocolDatas = FormolizeProtocols(protocols, patientId);
+            var protocolDatas = FormalizeProtocols(protocols, patientId);
             if (protocolDatas is null || protocolDatas.Count == 0)
             {
                 alert = Alert.GetBadRequest("Не удалось сформировать ни одного протокола!");
@@ -672,7 +672,7 @@ namespace LansaLin.Core.Methods
             alert = null;
             resultProtocols = null;
 
-            var protocolDatas = FormolizeProtocols(protocols, patientId);
+            var protocolDatas = FormalizeProtocols(protocols, patientId);
             if (protocolDatas is null || protocolDatas.Count == 0)
             {
                 alert = Alert.GetBadRequest("Не удалось сформировать ни одного протокола!");
@@ -687,9 +687,9 @@ namespace LansaLin.Core.Methods
             return true;
         }
 
-        #region FormolizeProtocols 
+        #region FormalizeProtocols 
 
-        private Dictionary<int, ProtocolData> FormolizeProtocols(List<Protocol> protocols, uint patientId)
+        private Dictionary<int, ProtocolData> FormalizeProtocols(List<Protocol> protocols, uint patientId)
         {
             Dictionary<int, ProtocolData> protocolDatas = new Dictionary<int, ProtocolData>();
 
@@ -766,13 +766,13 @@ namespace LansaLin.Core.Methods
                         continue;
                     }
 
-                    foreach (var clarificatioItem in item.Value.Clarifications)
+                    foreach (var clarificationItem in item.Value.Clarifications)
                     {
                         // As with events, a zero Level on a direct child clarification gets the
                         // clarification default. Nested clarifications below it keep Level 0.
-                        if (clarificatioItem.Value.Level == 0)
+                        if (clarificationItem.Value.Level == 0)
                         {
-                            clarificatioItem.Value.Level = 1063;
+                            clarificationItem.Value.Level = 1063;
                         }
                     }
                 }
@@ -941,7 +941,7 @@ namespace LansaLin.Core.Methods
                     // A name is sent to the concept search only when its parent key is among the
                     // resolved events and the clarification has no LibId. Clarifications under
                     // unresolved events are ignored.
-                    if (item.Key.IsContainsParent(eventDatas.Keys) && !clarificationDataMaps.ClarificationLibIdMap.TryGetValue(item.Key, out ulong clarificationLibId))
+                    if (item.Key.IsContainsParent(eventDatas.Keys) && !clarificationDataMaps.ClarificationLibIdMap.TryGetValue(item.Key, out _))
                     {
                         clarificationsNameMap.Add(item.Key, item.Value);
                     }
@@ -960,7 +960,7 @@ namespace LansaLin.Core.Methods
                         var match = item.Value.FirstOrDefault(c => c.Chance > 0.97);
                         if (match != null)
                         {
-                            // A Level that does not parse becomes 0, which FormolizeProtocols
+                            // A Level that does not parse becomes 0, which FormalizeProtocols
                             // later replaces with the default.
                             uint.TryParse(match.Level, out uint level);
 
@@ -1067,7 +1067,7 @@ namespace LansaLin.Core.Methods
                 {
                     // Events that already have a LibId skip the name search. Their name is copied
                     // as given further below.
-                    if (!eventDataMaps.EventLibIdMap.TryGetValue(item.Key, out ulong eventLibId))
+                    if (!eventDataMaps.EventLibIdMap.TryGetValue(item.Key, out _))
                     {
                         eventsNameMap.Add(item.Key, item.Value);
                     }
