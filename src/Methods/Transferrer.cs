@@ -363,7 +363,7 @@ namespace LansaLin.Core.Methods
                 // A record counts as failed when the check result has no entry for its EndId, or
                 // the entry is false. A missing key and an explicit false are treated the same
                 // way.
-                if (!checkResponse.Result.TryGetValue(emcRecord.EndId, out var checkResult2) || !checkResult2)
+                if (!checkResponse.Result.TryGetValue(emcRecord.EndId, out var exists) || !exists)
                 {
                     counterFail++;
                 }
@@ -382,8 +382,8 @@ namespace LansaLin.Core.Methods
                 else
                 {
                     // Если запись прошла удачно, добавляем соответствующий результат
-                    if (!checkResponse.Result.TryGetValue(protocolEMCElementMap[id].EndId, out var checkResult2)
-                        || !checkResult2)
+                    if (!checkResponse.Result.TryGetValue(protocolEMCElementMap[id].EndId, out var exists)
+                        || !exists)
                     {
                         recordResult.ProtocolResults.Add(new(protocolEMCElementMap[id].Id, ProtocolResultStatus.Fail,
                             "Запись не удалась!"));
@@ -787,10 +787,10 @@ namespace LansaLin.Core.Methods
             }
             Dictionary<string, string> failMap = new();
             Dictionary<string, List<EMCElement>> map = new();
-            Dictionary<string, string> exMap = new();
+            Dictionary<string, string> newHeaderIdMap = new();
             Dictionary<string, DateTime> dateMap = new();
             // Each entry either goes into failMap with a reason or, once it passes all checks and
-            // is formed, into map, dateMap and exMap together. Later steps depend on this.
+            // is formed, into map, dateMap and newHeaderIdMap together. Later steps depend on this.
             foreach (var par in replacedDatas)
             {
                 var protocol = par.Value;
@@ -798,10 +798,10 @@ namespace LansaLin.Core.Methods
                 uint? patientId = null;
                 // A date in the replacement takes priority. Without one, the stored protocol's
                 // date is used, and the entry fails only if both are missing.
-                DateTime? protocolDate = protocol.Date ?? null;
+                DateTime? protocolDate = protocol.Date;
                 uint? clinicId = null;
                 uint? departmentId = null;
-                uint? author2 = null;
+                uint? protocolAuthor = null;
                 if (!oldProtocols.TryGetValue(protocolId, out var oldProtocol))
                 {
                     failMap.Add(protocolId, "Протокол не найден!");
@@ -857,7 +857,7 @@ namespace LansaLin.Core.Methods
                 }
                 if (protocol.Author is not null)
                 {
-                    author2 = protocol.Author.Id;
+                    protocolAuthor = protocol.Author.Id;
                 }
 
                 // Each protocol is formed alone, so the map built here holds exactly one element,
@@ -869,7 +869,7 @@ namespace LansaLin.Core.Methods
                     protocolDate.Value,
                     clinicId,
                     departmentId,
-                    author2,
+                    protocolAuthor,
                     out List<EMCElement> resultRecords,
                     out Dictionary<int, EMCElement> protocolEMCElementMap,
                     out alert))
@@ -883,7 +883,7 @@ namespace LansaLin.Core.Methods
                 dateMap.Add(protocolId, protocolDate.Value);
                 // The header ID of the newly formed element is kept so the result can report the
                 // ID the protocol now has.
-                exMap.Add(protocolId, protocolEMCElementMap.First().Value.HeaderId);
+                newHeaderIdMap.Add(protocolId, protocolEMCElementMap.First().Value.HeaderId);
             }
             // When nothing could be formed but every failure has a reason, true is returned with a
             // BadRequest alert and a Fail entry for each protocol. Callers must check the alert
@@ -935,7 +935,7 @@ namespace LansaLin.Core.Methods
             foreach (var protocol in replacedDatas)
             {
                 if(!response.Result.TryGetValue(protocol.Key, out ReplaceResult resultProtocol)
-                    || !exMap.TryGetValue(protocol.Key, out string newHeaderId)
+                    || !newHeaderIdMap.TryGetValue(protocol.Key, out string newHeaderId)
                     || !dateMap.TryGetValue(protocol.Key, out DateTime newDate))
                 {
                     string message = "Результат не содержит статуса операции!";

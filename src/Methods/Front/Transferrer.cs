@@ -230,7 +230,7 @@ namespace LansaLin.Core.Methods.Front
                 return true;
             }
 
-            if (!_requestManager.TryGetSemantic(libs: [120], levels: [9113], libIds: authors, out List<List<Plex>> plexess, out Dictionary<ulong, string> strings))
+            if (!_requestManager.TryGetSemantic(libs: [120], levels: [9113], libIds: authors, out List<List<Plex>> plexess, out Dictionary<ulong, string> names))
             {
                 alert = Alert.GetInternalError("Не удалось получить пациентов!", "Internal Server Error");
                 return false;
@@ -243,9 +243,9 @@ namespace LansaLin.Core.Methods.Front
             {
                 foreach (Plex plex in plexes)
                 {
-                    if(plex.Type == 0 && plex.IdB != 0 && !idSets.Contains(plex.IdB) && strings.TryGetValue(plex.IdB, out string str))
+                    if(plex.Type == 0 && plex.IdB != 0 && !idSets.Contains(plex.IdB) && names.TryGetValue(plex.IdB, out string name))
                     {
-                        Patient patient = new(plex.IdB.ToString(), str);
+                        Patient patient = new(plex.IdB.ToString(), name);
                         patients.Add(patient);
                         idSets.Add(plex.IdB);
                     }
@@ -264,22 +264,22 @@ namespace LansaLin.Core.Methods.Front
         {
             patientProtocols = [];
             if (!_transferrer.TryReadProtocolsByPatientLibIds(patients, dateFrom, dateTo,
-                out Dictionary<ILibId, Dictionary<string, ProtocolExtended>> dictGets, out alert))
+                out Dictionary<ILibId, Dictionary<string, ProtocolExtended>> readProtocols, out alert))
             {
-                ConstsTechnical.CreateDefaultProtocolGroups(out List<ProtocolGroup> patientDefaultProtocalGroups,
+                ConstsTechnical.CreateDefaultProtocolGroups(out List<ProtocolGroup> patientDefaultProtocolGroups,
                     out Dictionary<ulong, ProtocolGroup> _);
 
                 foreach (ILibId patient in patients)
                 {
                     patientProtocols.Add(Converters.GetLongID(patient.Lib, patient.Id).ToString(),
-                        new PatientProtocols(patientDefaultProtocalGroups));
+                        new PatientProtocols(patientDefaultProtocolGroups));
                 }
 
                 return false;
             }
 
             HashSet<ulong> groupSourceIdsSet = [];
-            foreach (var keyValue in dictGets)
+            foreach (var keyValue in readProtocols)
             {
                 foreach (string key in keyValue.Value.Keys)
                 {
@@ -295,24 +295,23 @@ namespace LansaLin.Core.Methods.Front
 
             _technical.TryGetGroupProtocols(groupSourceIdsSet, out Dictionary<ulong, ulong> group);
 
-            foreach (var keyValue in dictGets)
+            foreach (var keyValue in readProtocols)
             {
                 ILibId patient = keyValue.Key;
 
-                ConstsTechnical.CreateDefaultProtocolGroups(out List<ProtocolGroup> gatDefaultProtocolGroups, out Dictionary<ulong, ProtocolGroup>? gatDefaultLibIdProtocolGroups);
+                ConstsTechnical.CreateDefaultProtocolGroups(out List<ProtocolGroup> defaultProtocolGroups, out Dictionary<ulong, ProtocolGroup>? defaultLibIdProtocolGroups);
 
                 patientProtocols.Add(Converters.GetLongID(patient.Lib, patient.Id).ToString(),
-                    new PatientProtocols(gatDefaultProtocolGroups));
+                    new PatientProtocols(defaultProtocolGroups));
 
                 foreach (var keyValueProtocol in keyValue.Value)
                 {
-                    ulong groupLibId = keyValueProtocol.Value.LibId;
-                    groupLibId = group[groupLibId];
+                    ulong groupLibId = group[keyValueProtocol.Value.LibId];
 
-                    if(!gatDefaultLibIdProtocolGroups.TryGetValue(groupLibId, out ProtocolGroup protocolGroup))
+                    if(!defaultLibIdProtocolGroups.TryGetValue(groupLibId, out ProtocolGroup protocolGroup))
                     {
-                        gatDefaultLibIdProtocolGroups.Add(groupLibId, protocolGroup = new ProtocolGroup(keyValueProtocol.Value.Name, groupLibId.ToString(), []));
-                        gatDefaultProtocolGroups.Add(protocolGroup);
+                        defaultLibIdProtocolGroups.Add(groupLibId, protocolGroup = new ProtocolGroup(keyValueProtocol.Value.Name, groupLibId.ToString(), []));
+                        defaultProtocolGroups.Add(protocolGroup);
                     }
 
                     var protocolInterface = ProtocolInterface.FromProtocolExtended(keyValueProtocol.Value, keyValueProtocol.Key);
@@ -323,11 +322,11 @@ namespace LansaLin.Core.Methods.Front
 
             foreach (KeyValuePair<string, PatientProtocols> keyValuePatientProtocol in patientProtocols)
             {
-                foreach (ProtocolGroup protocolInterface in keyValuePatientProtocol.Value.ProtocolGroups)
+                foreach (ProtocolGroup protocolGroup in keyValuePatientProtocol.Value.ProtocolGroups)
                 {
-                    if (protocolInterface.Data.Count != 0)
+                    if (protocolGroup.Data.Count != 0)
                     {
-                        protocolInterface.Data.Sort(protocolInterfaceDateComparer);
+                        protocolGroup.Data.Sort(protocolInterfaceDateComparer);
                     }
                 }
             }
@@ -467,13 +466,13 @@ namespace LansaLin.Core.Methods.Front
 
             foreach (KeyValuePair<string, PatientProtocols> keyValuePatientProtocol in patientProtocols)
             {
-                foreach (ProtocolGroup protocolInterface in keyValuePatientProtocol.Value.ProtocolGroups)
+                foreach (ProtocolGroup protocolGroup in keyValuePatientProtocol.Value.ProtocolGroups)
                 {
-                    if (protocolInterface.Data != null && protocolInterface.Data.Count != 0)
+                    if (protocolGroup.Data != null && protocolGroup.Data.Count != 0)
                     {
                         Base.Enums.ProtocolType protocolType = default;
 
-                        switch(protocolInterface.Id)
+                        switch(protocolGroup.Id)
                         {
                             case "2690081": case "2700081": case "2710081":
                                 protocolType = Base.Enums.ProtocolType.Children;
@@ -483,7 +482,7 @@ namespace LansaLin.Core.Methods.Front
                                 break;
                         }
 
-                        foreach (ProtocolInterface protocol in protocolInterface.Data)
+                        foreach (ProtocolInterface protocol in protocolGroup.Data)
                         {
                             protocol.Type = protocolType;
                         }
@@ -771,11 +770,11 @@ namespace LansaLin.Core.Methods.Front
                     return false;
                 }
 
-                ILibId patiend = patients.First();
+                ILibId patient = patients.First();
 
-                protocol.Patient = new(){ Id = patiend.Id };
+                protocol.Patient = new(){ Id = patient.Id };
 
-                authorId = Converters.GetLongID(patiend.Lib, patiend.Id); ;
+                authorId = Converters.GetLongID(patient.Lib, patient.Id);
             }
             else
             {
@@ -792,7 +791,7 @@ namespace LansaLin.Core.Methods.Front
 
                 ILibId author = authors.First();
 
-                protocol.Author = new() { Id = authors.First().Id }; ;
+                protocol.Author = new() { Id = authors.First().Id };
 
                 authorId = Converters.GetLongID(author.Lib, author.Id);
             }
