@@ -119,7 +119,7 @@ namespace LansaLin.Core.Methods.Front
             }
 
             creationElements = new Dictionary<string, CreationElement>();
-            RecursinveAddElements(tempProtocolElement.ChieldCacheElements, creationElements);
+            RecursiveAddElements(tempProtocolElement.ChieldCacheElements, creationElements);
 
             return true;
         }
@@ -129,7 +129,7 @@ namespace LansaLin.Core.Methods.Front
         /// cached element once. Keys missing from the cache are skipped silently along with their
         /// children.
         /// </summary>
-        private void RecursinveAddElements(HashSet<string> addedElements, Dictionary<string, CreationElement> creationElements)
+        private void RecursiveAddElements(HashSet<string> addedElements, Dictionary<string, CreationElement> creationElements)
         {
             if (addedElements.Count == 0)
             {
@@ -163,7 +163,7 @@ namespace LansaLin.Core.Methods.Front
 
             // Recursion ends when a pass queues nothing new; its depth grows with the depth of the
             // element tree.
-            RecursinveAddElements(newElements, creationElements);
+            RecursiveAddElements(newElements, creationElements);
         }
 
         /// <summary>
@@ -233,9 +233,9 @@ namespace LansaLin.Core.Methods.Front
                 {
                     // The long id is split into a library number and an id within it, which
                     // together form the knowledge base id.
-                    _ = Converters.GetPairID(tempLastElementId, out ushort tempLastElementLib, out uint tempLastElementMd);
+                    _ = Converters.GetPairID(tempLastElementId, out ushort tempLastElementLib, out uint tempLastElementConceptId);
 
-                    lastElementLibId = new UmkbId(tempLastElementLib, tempLastElementMd);
+                    lastElementLibId = new UmkbId(tempLastElementLib, tempLastElementConceptId);
                 }
 
                 if (!elementType.HasValue)
