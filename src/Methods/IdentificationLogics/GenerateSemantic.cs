@@ -66,20 +66,16 @@ namespace LansaLin.Core.Methods.IdentificationLogics
                     if (!protocolDataMaps.ProtocolLevelMap.TryGetValue(pLibIdEntry.Key, out var pLevel)) pLevel = 1;
                     var eNameMap = new Dictionary<int, string>();
                     var eLibIdMap = new Dictionary<int, ulong>();
-                    var eLevelMap = new Dictionary<int, double>();
                     var eDataMap = new Dictionary<int, ContainerAdapter>();
                     var cNameMap = new Dictionary<ParentKey1, string>();
                     var cLibIdMap = new Dictionary<ParentKey1, ulong>();
-                    var cLevelMap = new Dictionary<ParentKey1, double>();
                     var cDataMap = new Dictionary<ParentKey1, ContainerAdapter>();
 
                     var semanticDomainsSNOMED = new List<string> { pSNOMEDName };
-                    var libs = CONTEXT_LIBS;
-                    var conceptLib = Converters.GetLib(pLibIdEntry.Value); var conceptId = Converters.GetID(pLibIdEntry.Value);
                     var conceptLevel = new SC.ConceptLevel(119, patientId, 3000);
                     // Returning here leaves entries from protocols handled earlier in the output
                     // maps. The caller sees false even though those entries were written.
-                    if (!_requestManager.TryGenerateSemantic(pCTDocument, semanticDomainsSNOMED, libs, conceptLevel, out var plexes)) return false;
+                    if (!_requestManager.TryGenerateSemantic(pCTDocument, semanticDomainsSNOMED, CONTEXT_LIBS, conceptLevel, out var plexes)) return false;
 
                     var phsIdEventParentMap = new Dictionary<uint, int>();
                     var eventParentPhasNum = new Dictionary<int, int>();
@@ -98,11 +94,11 @@ namespace LansaLin.Core.Methods.IdentificationLogics
                                 phsIdEventParentMap.Add(n.Id, events);
                                 if (n.SatelliteData != null)
                                 {
-                                    var satellte = n.SatelliteData.ToAdapterSatelliteData();
+                                    var satellite = n.SatelliteData.ToAdapterSatelliteData();
                                     // Satellite data that converts to null is not recorded, so the
                                     // event still has a name and code but no data entry.
-                                    if (satellte != null) 
-                                        eDataMap.Add(events, satellte);
+                                    if (satellite != null) 
+                                        eDataMap.Add(events, satellite);
                                 }
                             }
                             else if (n.Layer == 1)
@@ -126,9 +122,9 @@ namespace LansaLin.Core.Methods.IdentificationLogics
                                         cNameMap.Add(new ParentKey1(eventParent, phas), n.Name);
                                         if (n.SatelliteData != null) 
                                         {
-                                            var satellte = n.SatelliteData.ToAdapterSatelliteData();
-                                            if (satellte != null) 
-                                                cDataMap.Add(new ParentKey1(eventParent, phas), satellte);
+                                            var satellite = n.SatelliteData.ToAdapterSatelliteData();
+                                            if (satellite != null) 
+                                                cDataMap.Add(new ParentKey1(eventParent, phas), satellite);
                                         }
                                     }
                                 }

@@ -274,21 +274,21 @@ namespace LansaLin.Core.Methods.IdentificationLogics
                 var parseTaskResult = parseTaskResults[parseTaskMap[pdata.Key]];
                 if (parseTaskResult.Item1 != null && parseTaskResult.Item1.Count > 0)
                 {
-                    List<Dictionary<int, DataObject>> parseValues1 = new List<Dictionary<int, DataObject>>();
+                    List<Dictionary<int, DataObject>> textValues = new List<Dictionary<int, DataObject>>();
                     for(int i=0; i< pdata.Value.Count; i++)
                     {
                         // A null placeholder keeps later texts at their original positions, so the
                         // (parser, position) keys in parseMap stay valid.
                         if(parseTaskResult.Item1[i] == null || parseTaskResult.Item1[i].Count == 0)
                         {
-                            parseValues1.Add(null);
+                            textValues.Add(null);
                             continue;
                         }
 
                         Dictionary<int, DataObject> correctedValues = ParseDataCorrecter.GetResults(pdata.Value[i], parseTaskResult.Item1[i]);
-                        parseValues1.Add(correctedValues);
+                        textValues.Add(correctedValues);
                     }
-                    parseValues.Add(pdata.Key, parseValues1);
+                    parseValues.Add(pdata.Key, textValues);
                 }
             }
 
@@ -333,18 +333,18 @@ namespace LansaLin.Core.Methods.IdentificationLogics
                 // passed the ProtocolLibIdMap lookup when parseMap was built.
                 ulong protocolLibId = protocolDataMaps.ProtocolLibIdMap[parseItem.Key];
                 HashSet<string> chieldEventLibIds = null;
-                if (_cacheManager.Container.ProtocolElements.TryGetValue(protocolLibId.ToString(), out var protocol_cacheElement))
+                if (_cacheManager.Container.ProtocolElements.TryGetValue(protocolLibId.ToString(), out var protocolElement))
                 {
-                    chieldEventLibIds = protocol_cacheElement.ChieldCacheElements;
+                    chieldEventLibIds = protocolElement.ChieldCacheElements;
                 }
 
                 if (parseResults.TryGetValue(parseItem.Key, out var dataObjects)
                     && dataObjects != null && dataObjects.Count != 0)
                 {
                     int maxEventIndex = -1;
-                    if(mapEventMaxs.TryGetValue(parseItem.Key, out int maxEventIndex1))
+                    if(mapEventMaxs.TryGetValue(parseItem.Key, out int storedMaxEventIndex))
                     {
-                        maxEventIndex = maxEventIndex1;
+                        maxEventIndex = storedMaxEventIndex;
                     }
 
                     Dictionary<ulong, ParentKey1> mapEvents = new Dictionary<ulong, ParentKey1>();
@@ -421,9 +421,9 @@ namespace LansaLin.Core.Methods.IdentificationLogics
                                         // there is none. The new maximum is written back so the
                                         // next localisation gets the following index.
                                         int clarificationIndex = -1;
-                                        if(mapClarificationMaxs.TryGetValue(parentEventKey, out int clarificationIndex1))
+                                        if(mapClarificationMaxs.TryGetValue(parentEventKey, out int storedClarificationIndex))
                                         {
-                                            clarificationIndex = clarificationIndex1;
+                                            clarificationIndex = storedClarificationIndex;
                                         }
                                         else
                                         {
@@ -483,24 +483,24 @@ namespace LansaLin.Core.Methods.IdentificationLogics
                 var keysNames = eventDataMaps.EventNameMap.Keys.Where(x => x.EqualParent(index));
                 if (keysLibIds.Any() || keysNames.Any())
                 {
-                    var ints1 = keysLibIds.Select(x => x.Current);
-                    var ints2 = keysNames.Select(x => x.Current);
+                    var libIdEventIndexes = keysLibIds.Select(x => x.Current);
+                    var nameEventIndexes = keysNames.Select(x => x.Current);
 
-                    int maxEventIndex1 = -1;
-                    if (ints1.Count() == 0)
+                    int maxEventIndex = -1;
+                    if (libIdEventIndexes.Count() == 0)
                     {
-                        maxEventIndex1 = ints2.Max();
+                        maxEventIndex = nameEventIndexes.Max();
                     }
-                    else if (ints2.Count() == 0)
+                    else if (nameEventIndexes.Count() == 0)
                     {
-                        maxEventIndex1 = ints1.Max();
+                        maxEventIndex = libIdEventIndexes.Max();
                     }
                     else
                     {
-                        maxEventIndex1 = Math.Max(ints1.Max(), ints2.Max());
+                        maxEventIndex = Math.Max(libIdEventIndexes.Max(), nameEventIndexes.Max());
                     }
 
-                    mapEventMaxs.Add(index, maxEventIndex1);
+                    mapEventMaxs.Add(index, maxEventIndex);
 
 
                     foreach (var eventLibIdItemKey in keysLibIds)
@@ -558,9 +558,9 @@ namespace LansaLin.Core.Methods.IdentificationLogics
             }
 
             int maxClarificationIndex = keys.Select(x => x.Current).Max();
-            if (mapClarificationMaxs.TryGetValue(key, out int maxClarificationIndex1))
+            if (mapClarificationMaxs.TryGetValue(key, out int storedMaxClarificationIndex))
             {
-                if (maxClarificationIndex1 < maxClarificationIndex)
+                if (storedMaxClarificationIndex < maxClarificationIndex)
                 {
                     mapClarificationMaxs[key] = maxClarificationIndex;
                 }
@@ -570,15 +570,15 @@ namespace LansaLin.Core.Methods.IdentificationLogics
                 mapClarificationMaxs.Add(key, maxClarificationIndex);
             }
 
-            foreach (var keyeTreenew in keys)
+            foreach (var childKey in keys)
             {
-                var magData = dataMap[keyeTreenew];
-                if(!mapClarification.TryGetValue(magData, out var mapClarificationKeys))
+                var childData = dataMap[childKey];
+                if(!mapClarification.TryGetValue(childData, out var mapClarificationKeys))
                 {
-                    mapClarification.Add(magData, mapClarificationKeys = new List<ParentKeyIKeyFixed>());
+                    mapClarification.Add(childData, mapClarificationKeys = new List<ParentKeyIKeyFixed>());
                 }
-                mapClarificationKeys.Add(keyeTreenew);
-                RecursiveFillClarificationMap(keyeTreenew, dataMap, mapClarification, mapClarificationMaxs);
+                mapClarificationKeys.Add(childKey);
+                RecursiveFillClarificationMap(childKey, dataMap, mapClarification, mapClarificationMaxs);
             }
         }
         #endregion
@@ -586,8 +586,8 @@ namespace LansaLin.Core.Methods.IdentificationLogics
         #region [TryMeaning]
         private List<Dictionary<ushort, ParsingScenario>> Parse(uint parser, List<string> parseData)
         {
-            // A parser that fails or exceeds its 10 s request limit yields null. TryGetParsedData
-            // treats null like an empty result, so that parser's texts are skipped.
+            // A parser that fails yields null. TryGetParsedData treats null like an empty result,
+            // so that parser's texts are skipped.
             if(!_requestManager.TryMeaningObjects(parseData, parser, out List<Dictionary<ushort, ParsingScenario>> parsings, 10000, null))
             {
                 return null;
