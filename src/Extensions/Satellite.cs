@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using LansaLin.Base.Models.Api.Request.Shared.Satellite;
 using LansaLin.Base.Models.Api.Request.Shared.Satellite.Table;
+using LansaLin.Core.Models.UMKBCoreApiShared.Enums.SemanticGenerator.Satellite;
 using LansaLin.Core.Models.UMKBCoreApiShared.SemanticGenerator.Satellite;
 
 namespace LansaLin.Core.Extensions
@@ -34,20 +35,20 @@ namespace LansaLin.Core.Extensions
                 // library 56 with any other type, falls through to the plain concept list.
                 switch (tableCell.Type, tableCell.Concept.Lib)
                 {
-                    case (Core.Models.UMKBCoreApiShared.Enums.SemanticGenerator.Satellite.TableRowValueType.Range, 56):
-                        lstTableRangeUnitAdapters.Add(new Base.Models.Api.Request.Shared.Satellite.Table.ValueRangeUnitAdapter(tableCell.Value1, tableCell.Value2, (long)tableCell.Concept.Id));
+                    case (TableRowValueType.Range, 56):
+                        lstTableRangeUnitAdapters.Add(new ValueRangeUnitAdapter(tableCell.Value1, tableCell.Value2, tableCell.Concept.Id));
                         break;
-                    case (Core.Models.UMKBCoreApiShared.Enums.SemanticGenerator.Satellite.TableRowValueType.Ratio, 56):
-                        lstTableRatioUnitAdapters.Add(new Base.Models.Api.Request.Shared.Satellite.Table.ValueRatioUnitAdapter(tableCell.Value1, tableCell.Value2, (long)tableCell.Concept.Id));
+                    case (TableRowValueType.Ratio, 56):
+                        lstTableRatioUnitAdapters.Add(new ValueRatioUnitAdapter(tableCell.Value1, tableCell.Value2, tableCell.Concept.Id));
                         break;
-                    case (Core.Models.UMKBCoreApiShared.Enums.SemanticGenerator.Satellite.TableRowValueType.Ratio2, 56):
-                        lstTableRatio2UnitAdapters.Add(new Base.Models.Api.Request.Shared.Satellite.Table.ValueRatio2UnitAdapter(tableCell.Value1, tableCell.Value2, (long)tableCell.Concept.Id));
+                    case (TableRowValueType.Ratio2, 56):
+                        lstTableRatio2UnitAdapters.Add(new ValueRatio2UnitAdapter(tableCell.Value1, tableCell.Value2, tableCell.Concept.Id));
                         break;
-                    case (Core.Models.UMKBCoreApiShared.Enums.SemanticGenerator.Satellite.TableRowValueType.Value, 56):
-                        lstTableUnitAdapters.Add(new Base.Models.Api.Request.Shared.Satellite.Table.ValueUnitAdapter(tableCell.Value1, (long)tableCell.Concept.Id));
+                    case (TableRowValueType.Value, 56):
+                        lstTableUnitAdapters.Add(new ValueUnitAdapter(tableCell.Value1, tableCell.Concept.Id));
                         break;
                     default:
-                        lstTableConceptAdapters.Add(new Base.Models.Api.Request.Shared.Satellite.Table.ValueConceptAdapter(tableCell.Value1, tableCell.Concept.Lib, (long)tableCell.Concept.Id));
+                        lstTableConceptAdapters.Add(new ValueConceptAdapter(tableCell.Value1, tableCell.Concept.Lib, tableCell.Concept.Id));
                         break;
                 }
             }

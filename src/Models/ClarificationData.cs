@@ -53,9 +53,9 @@ namespace LansaLin.Core.Models
         /// Takes the parent's Id as the start link, and takes the header's Id, clinic, department
         /// and doctor, so children share the header's ownership fields.
         /// </summary>
-        internal EMCElement ToEMCElement(string rootId, EMCElement startElement, RecordStatus status, ulong patientId, EMCElement headerELement, System.DateTime creationTime, out string id, List<EMCElement> eMCElements)
+        internal EMCElement ToEMCElement(string rootId, EMCElement startElement, RecordStatus status, ulong patientId, EMCElement headerElement, System.DateTime creationTime, out string id, List<EMCElement> eMCElements)
         {
-            return ToEMCElement(rootId, startElement.Id, status, patientId, headerELement.Id, creationTime, headerELement.ClinicId, headerELement.DepartmentId, headerELement.DoctorId, out id, eMCElements);
+            return ToEMCElement(rootId, startElement.Id, status, patientId, headerElement.Id, creationTime, headerElement.ClinicId, headerElement.DepartmentId, headerElement.DoctorId, out id, eMCElements);
         }
 
         /// <summary>

@@ -52,9 +52,9 @@ namespace LansaLin.Core.Models
         /// For events both the start link and the header id are the protocol header's Id, so an
         /// event hangs directly under the protocol.
         /// </summary>
-        internal EMCElement ToEMCElement(string rootId, EMCElement headerELement, RecordStatus status, ulong patientId, System.DateTime creationTime, out string id, List<EMCElement> eMCElements)
+        internal EMCElement ToEMCElement(string rootId, EMCElement headerElement, RecordStatus status, ulong patientId, System.DateTime creationTime, out string id, List<EMCElement> eMCElements)
         {
-            return ToEMCElement(rootId, headerELement.Id, status, patientId, headerELement.Id, creationTime, headerELement.ClinicId, headerELement.DepartmentId, headerELement.DoctorId, out id, eMCElements);
+            return ToEMCElement(rootId, headerElement.Id, status, patientId, headerElement.Id, creationTime, headerElement.ClinicId, headerElement.DepartmentId, headerElement.DoctorId, out id, eMCElements);
         }
 
         /// <summary>

@@ -134,17 +134,17 @@ namespace LansaLin.Core.Models
 
             if (clinicId != null)
             {
-                eMCElement.ClinicId = (ulong)clinicId;
+                eMCElement.ClinicId = clinicId;
             }
 
             if (departmentId != null)
             {
-                eMCElement.DepartmentId = (ulong)departmentId;
+                eMCElement.DepartmentId = departmentId;
             }
 
             if (authorId != null)
             {
-                eMCElement.DoctorId = (ulong)authorId;
+                eMCElement.DoctorId = authorId;
             }
 
             // Text and an empty binary payload are exclusive: one or the other is set, never both.
@@ -158,12 +158,12 @@ namespace LansaLin.Core.Models
             }
             if (Events?.Count > 0)
             {
-                foreach (KeyValuePair<int, EventData> clarificationData in Events)
+                foreach (KeyValuePair<int, EventData> eventData in Events)
                 {
-                    if (clarificationData.Value != null)
+                    if (eventData.Value != null)
                     {
                         // Events use this header element both as their start and as their header.
-                        clarificationData.Value.ToEMCElement(rootId, eMCElement, status, patientId, creationTime, out _, eMCElements);
+                        eventData.Value.ToEMCElement(rootId, eMCElement, status, patientId, creationTime, out _, eMCElements);
                     }
                 }
             }

@@ -76,11 +76,11 @@ namespace LansaLin.Core.Extensions.Methods
 
                 // This task has already completed, so GetResult does not block. An exception
                 // thrown by the function is rethrown here.
-                var task = allTasks[i].GetAwaiter().GetResult();
+                var result = allTasks[i].GetAwaiter().GetResult();
                 // Results are checked in list order, not finishing order, so the earliest function
                 // that passes the check wins.
-                if (checkResultFunc.Invoke(task.Item1))
-                    return task;
+                if (checkResultFunc.Invoke(result.Item1))
+                    return result;
             }
 
             // When no result passes the check, the caller gets the default value with index -1.
@@ -131,8 +131,8 @@ namespace LansaLin.Core.Extensions.Methods
                     continue;
                 }
 
-                var task = allTasks[i].GetAwaiter().GetResult();
-                resultTasks.Add(task);
+                var result = allTasks[i].GetAwaiter().GetResult();
+                resultTasks.Add(result);
             }
 
             return resultTasks;

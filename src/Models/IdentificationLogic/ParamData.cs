@@ -47,7 +47,7 @@ namespace LansaLin.Core.Models.IdentificationLogic
         /// value is optional. rvalue1 can be set even when the result is null, because it is
         /// assigned before the unit check.
         /// </summary>
-        public static ContainerAdapter TryGetContainerAdapter(ParamData paramData, out System.Nullable<double> rvalue1)
+        public static ContainerAdapter TryGetContainerAdapter(ParamData paramData, out double? rvalue1)
         {
             rvalue1 = default;
             if (paramData == null)
@@ -80,7 +80,7 @@ namespace LansaLin.Core.Models.IdentificationLogic
             {
                 valueRatio2UnitAdapters.Add(valueRatio2UnitAdapter);
             }
-            if (TryGetData(paramData.ValueObject2, paramData.UnitObject2, paramData.UnitName2, out double? rvalue2, out valueUnitAdapter, out valueRangeUnitAdapter, out valueRatioUnitAdapter, out valueRatio2UnitAdapter))
+            if (TryGetData(paramData.ValueObject2, paramData.UnitObject2, paramData.UnitName2, out _, out valueUnitAdapter, out valueRangeUnitAdapter, out valueRatioUnitAdapter, out valueRatio2UnitAdapter))
             {
                 if (valueUnitAdapter != null)
                 {
@@ -125,9 +125,9 @@ namespace LansaLin.Core.Models.IdentificationLogic
             double? dvalue1 = default;
             double? dvalue2 = default;
             string delimeter = null;
-            foreach (Match match in GetValueRegex.Matches(valueObject).Cast<Match>())
+            foreach (Match match in GetValueRegex.Matches(valueObject))
             {
-                foreach (Group group in match.Groups.Cast<Group>())
+                foreach (Group group in match.Groups)
                 {
                     switch (group.Name)
                     {
