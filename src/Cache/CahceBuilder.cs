@@ -513,8 +513,8 @@ namespace LansaLin.Core.Cache
 
                             nestedParents.Add(idB);
 
-                            var bindingKey0 = new Key2S<string>(idA, idB);
-                            var bindingValue0 = new BindingData()
+                            var bindingKey = new Key2S<string>(idA, idB);
+                            var bindingValue = new BindingData()
                             {
                                 Type = (BindingElementType)plex.Level,
                                 Route = plex.Route
@@ -522,20 +522,20 @@ namespace LansaLin.Core.Cache
 
                             // cacheBindingDatas keeps the first binding seen for a pair and is the
                             // lookup source when nested children are attached.
-                            if (!cacheBindingDatas.ContainsKey(bindingKey0))
-                                cacheBindingDatas.Add(bindingKey0, bindingValue0);
+                            if (!cacheBindingDatas.ContainsKey(bindingKey))
+                                cacheBindingDatas.Add(bindingKey, bindingValue);
 
                             // Dictionary.Add throws on a repeated key, so each protocol and event
                             // pair must occur only once at level 1 in the query result.
-                            bindingDatas.Add(bindingKey0, bindingValue0);
+                            bindingDatas.Add(bindingKey, bindingValue);
                             break;
                         case 820: parametricLibids.Add(plex.IdB); parametricLibidsStr.Add(idB); break;
                         default:
                             noParametricLibIdsStr.Add(idB);
 
-                            if (!bindingParents.TryGetValue(idB, out var parentsSet1)) bindingParents.Add(idB, parentsSet1 = new HashSet<string>());
+                            if (!bindingParents.TryGetValue(idB, out var eventParentsSet)) bindingParents.Add(idB, eventParentsSet = new HashSet<string>());
 
-                            parentsSet1.Add(idA);
+                            eventParentsSet.Add(idA);
                             break;
                     }
 
@@ -569,18 +569,18 @@ namespace LansaLin.Core.Cache
 
                                 protocolElements[idA].ChieldCacheElements.Add(idB);
 
-                                var bindingKey0 = new Key2S<string>(idA, idB);
-                                var bindingValue0 = new BindingData()
+                                var bindingKey = new Key2S<string>(idA, idB);
+                                var bindingValue = new BindingData()
                                 {
                                     Type = (BindingElementType)plex.Level,
                                     Route = plex.Route
                                 };
 
-                                if (!cacheBindingDatas.ContainsKey(bindingKey0))
-                                    cacheBindingDatas.Add(bindingKey0, bindingValue0);
+                                if (!cacheBindingDatas.ContainsKey(bindingKey))
+                                    cacheBindingDatas.Add(bindingKey, bindingValue);
 
                                 // A named level-1 node already has this pair from the branch above.
-                                bindingDatas.TryAdd(bindingKey0, bindingValue0);
+                                bindingDatas.TryAdd(bindingKey, bindingValue);
                             }
                         }
                     }                   
@@ -990,7 +990,7 @@ namespace LansaLin.Core.Cache
 
             var allChields = new HashSet<string>();
             var bindingParents = new Dictionary<string, List<string>>();
-            var bindingDatas0 = new Dictionary<string, BindingData>();
+            var childBindingDatas = new Dictionary<string, BindingData>();
 
             foreach (var eventList in eventSynResult)
             {
@@ -1017,7 +1017,7 @@ namespace LansaLin.Core.Cache
 
                     // Per child id only the first binding is kept. It stands in for every link to
                     // that child during the descendant step.
-                    if (!bindingDatas0.ContainsKey(idB)) bindingDatas0.Add(idB, bindingValue);
+                    if (!childBindingDatas.ContainsKey(idB)) childBindingDatas.Add(idB, bindingValue);
 
                     // A level-1 child is not cached directly. Its descendants are attached to its
                     // parents below.
@@ -1102,7 +1102,7 @@ namespace LansaLin.Core.Cache
 
                     // If the parent has no recorded binding, the descendant's own link data is
                     // used.
-                    if(!bindingDatas0.TryGetValue(idA, out var bindingData))
+                    if(!childBindingDatas.TryGetValue(idA, out var bindingData))
                         bindingData = new BindingData()
                         {
                             Type = (BindingElementType)plex.Level,
@@ -1182,7 +1182,7 @@ namespace LansaLin.Core.Cache
             // clarifications.
             allChields = new HashSet<string>();
             bindingParents = new Dictionary<string, List<string>>();
-            bindingDatas0 = new Dictionary<string, BindingData>();
+            childBindingDatas = new Dictionary<string, BindingData>();
 
             foreach (var eventList in eventLocalSynResult)
             {
@@ -1205,7 +1205,7 @@ namespace LansaLin.Core.Cache
                         Route = plex.Route
                     };
 
-                    if (!bindingDatas0.ContainsKey(idB)) bindingDatas0.Add(idB, bindingValue);
+                    if (!childBindingDatas.ContainsKey(idB)) childBindingDatas.Add(idB, bindingValue);
 
                     if (plex.LevelB != 1)
                     {
@@ -1280,7 +1280,7 @@ namespace LansaLin.Core.Cache
                     // clarification parents, never directly under a cached parent.
                     if (bindingParents.TryGetValue(idA, out var parents) && chieldNames.TryGetValue(plex.IdB, out var childName))
                     {
-                        if (!bindingDatas0.TryGetValue(idA, out var bindingData))
+                        if (!childBindingDatas.TryGetValue(idA, out var bindingData))
                             bindingData = new BindingData()
                             {
                                 Type = (BindingElementType)plex.Level,
