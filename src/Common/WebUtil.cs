@@ -67,20 +67,20 @@ namespace LansaLin.Core.Common
     /// <summary>
     /// ContentType is ignored, because PostAsJsonAsync always sends JSON.
     /// </summary>
-    private async Task<(bool success, TResult htmlResult, HttpStatusCode statusCode)> PostAsync<TResult>(Uri uri, object data, string ContentType = "application/json")
+    private async Task<(bool success, TResult response, HttpStatusCode statusCode)> PostAsync<TResult>(Uri uri, object data, string ContentType = "application/json")
     {
       var output = await _httpClient.PostAsJsonAsync(uri, data);
 
       // Only 200 counts as success here. Other 2xx codes are returned as failures.
       if (output.StatusCode == HttpStatusCode.OK) {
-        var stream = await output.Content.ReadFromJsonAsync<TResult>();
-        return (true, stream, output.StatusCode);
+        var result = await output.Content.ReadFromJsonAsync<TResult>();
+        return (true, result, output.StatusCode);
       }
 
       return (false, default, output.StatusCode);
     }
 
-    private async Task<(bool success, TResult htmlResult, HttpStatusCode statusCode)> MultipartFormDataAsync<TResult>(String uri, Dictionary<string, (string, byte[])> fileCollection = null, Dictionary<string, /* dataItem*/ string > formDataDictionary = null)
+    private async Task<(bool success, TResult response, HttpStatusCode statusCode)> MultipartFormDataAsync<TResult>(String uri, Dictionary<string, (string, byte[])> fileCollection = null, Dictionary<string, /* dataItem*/ string > formDataDictionary = null)
     {
       if (fileCollection is null && formDataDictionary is null)
         throw new Exception("both parameters cannot be simultaneously [fileCollection, formDataDictionary]!!");
@@ -110,8 +110,8 @@ namespace LansaLin.Core.Common
         if (!output.IsSuccessStatusCode)
           return (false, default, output.StatusCode);
 
-        var stream = await output.Content.ReadFromJsonAsync<TResult>();
-        return (true, stream, output.StatusCode);
+        var result = await output.Content.ReadFromJsonAsync<TResult>();
+        return (true, result, output.StatusCode);
       }
     }
   }
