@@ -12,7 +12,7 @@ using Xunit;
 namespace LansaLin.Core.Tests
 {
     /// <summary>
-    /// Front.Transferrer jobs through the whole chain (TestServices.NewServices) over the seed:
+    /// Front.Transferrer calls through the whole chain (TestServices.NewServices) over the seed:
     /// users 1 (doctor 10120), 2 (patient 10119), 3 (clinic 10121 → doctor 10120), 4 (no role);
     /// patient 20119 belongs to doctor 20120.
     /// </summary>

@@ -15,7 +15,7 @@ using Xunit;
 namespace LansaLin.Core.Tests
 {
     /// <summary>
-    /// Helpers the jobs rest on: ids, comparers, keys, value parsing.
+    /// Helpers the services rest on: ids, comparers, keys, value parsing.
     /// </summary>
     public class HelpersTests
     {

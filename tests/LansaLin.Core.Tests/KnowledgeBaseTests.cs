@@ -5,7 +5,7 @@ using Xunit;
 namespace LansaLin.Core.Tests
 {
     /// <summary>
-    /// RequestManager jobs over the knowledge base stand-in loaded from the shipped seed.
+    /// RequestManager calls over the knowledge base stand-in loaded from the shipped seed.
     /// </summary>
     public class KnowledgeBaseTests
     {
