@@ -173,19 +173,18 @@ namespace LansaLin.Core.Methods.IdentificationLogics
 
         private List<List<SearchConcept>> GetProtocols(List<string> protocols)
         {
-            // Up to three candidates are requested per text from SNOMED, LOINC and NMU, with a 0.1
-            // score threshold.
-            int topCount = 3;
-            int idClass = 0;
-            int lib = 1;
-            int index = 0;
+            // Names are searched in SNOMED, LOINC and NMU, with a 0.1 score threshold.
+            int greedy = 3;
+            int secondary = 0;
+            int deep = 1;
+            int letterSearch = 0;
             float threshold = 0.1f;
 
             if(!_requestManager.TrySearchConcepts(new HashSet<ushort>() {
                 (ushort)Provider.SNOMED,
                 (ushort)Provider.LOINC,
                 (ushort)Provider.NMU,
-            }, protocols, out List<List<SearchConcept>> concepts, 10000, 0, lib, topCount, idClass, index, threshold, null, false, 0, null, null))
+            }, protocols, out List<List<SearchConcept>> concepts, 10000, 0, deep, greedy, secondary, letterSearch, threshold, null, false, 0, null, null))
             {
                 return null;
             }
