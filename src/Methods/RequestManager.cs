@@ -283,9 +283,9 @@ namespace LansaLin.Core.Methods
         /// <param name="texts"></param>
         /// <param name="result"></param>
         /// <returns></returns>
-        public bool TrySearchConcepts(HashSet<ushort> libs, Dictionary<LansaLin.Core.Common.Models.Key2S<int>, string> texts, out Dictionary<LansaLin.Core.Common.Models.Key2S<int>, List<SearchConcept>> result)
+        public bool TrySearchConcepts(HashSet<ushort> libs, Dictionary<Key2S<int>, string> texts, out Dictionary<Key2S<int>, List<SearchConcept>> result)
         {
-            result = new Dictionary<LansaLin.Core.Common.Models.Key2S<int>, List<SearchConcept>>();
+            result = new Dictionary<Key2S<int>, List<SearchConcept>>();
             List<string> levelTexts = new List<string>();
             Dictionary<int,Key2S<int>> resultIndx = new Dictionary<int, Key2S<int>>();
             foreach (var item in texts)
@@ -1095,11 +1095,11 @@ namespace LansaLin.Core.Methods
         /// Needs the constructor that sets _umkbCustom. The result is an empty list on failure, not
         /// null.
         /// </summary>
-        public bool TryGenerateSemantic(string text, List<string> contexts, List<ushort> contextLibs, LansaLin.Core.Models.UMKBCoreApiShared.SemanticGenerator.ConceptLevel startPoint, out List<List<VirtualPlex>> result)
+        public bool TryGenerateSemantic(string text, List<string> contexts, List<ushort> contextLibs, ConceptLevel startPoint, out List<List<VirtualPlex>> result)
         {
             result = new List<List<VirtualPlex>>();
 
-            ResponseGenerateSemanticList responseGraph = _umkbCustom.GenerateSemanticByText(new Models.UMKBCoreApiShared.Requests.RequestGenerateSemanticByText
+            ResponseGenerateSemanticList responseGraph = _umkbCustom.GenerateSemanticByText(new RequestGenerateSemanticByText
 
             {
                 Text = text,

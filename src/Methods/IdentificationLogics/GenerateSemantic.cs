@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UMKBCoreAPI.Common;
 using UMKBCoreAPI.Models.Api.Responses.Shared;
-using SC = LansaLin.Core.Models.UMKBCoreApiShared.SemanticGenerator;
 using static LansaLin.Base.Consts;
 
 namespace LansaLin.Core.Methods.IdentificationLogics
@@ -72,7 +71,7 @@ namespace LansaLin.Core.Methods.IdentificationLogics
                     var cDataMap = new Dictionary<ParentKey1, ContainerAdapter>();
 
                     var semanticDomainsSNOMED = new List<string> { pSNOMEDName };
-                    var conceptLevel = new SC.ConceptLevel(119, patientId, 3000);
+                    var conceptLevel = new ConceptLevel(119, patientId, 3000);
                     // Returning here leaves entries from protocols handled earlier in the output
                     // maps. The caller sees false even though those entries were written.
                     if (!_requestManager.TryGenerateSemantic(pCTDocument, semanticDomainsSNOMED, CONTEXT_LIBS, conceptLevel, out var plexes)) return false;
